@@ -1,0 +1,16 @@
+using TELVETO.Authentication;
+using TELVETO.ViewModel;
+using Xamarin.Forms;
+using Xamarin.Essentials;
+
+namespace TELVETO
+{
+	public partial class PaymentWindowView : ContentPage
+	{
+		public PaymentWindowView()
+		{
+			BindingContext = new PaymentWindowViewModel();
+            InitializeComponent();
+		}
+	}
+}

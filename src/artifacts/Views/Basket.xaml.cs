@@ -1,0 +1,61 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace TELVETO
+{
+	[XamlCompilation (XamlCompilationOptions.Compile)]
+	[XamlFilePath ("Views/Basket.xaml")]
+	public partial class BasketPage : ContentPage
+	{
+		public BasketPage ()
+		{
+			InitializeComponent ();
+		}
+
+		private DataTemplate SubProductTemplate => new DataTemplate (CreateSubProductView);
+
+		private object CreateSubProductView ()
+		{
+			var layout = new StackLayout
+			{
+				Padding = new Thickness (0, 10, 0, 0),
+				HorizontalOptions = LayoutOptions.FillAndExpand,
+				Spacing = -6,
+				Orientation = StackOrientation.Horizontal
+			};
+
+			var nameLabel = new Label
+			{
+				HorizontalOptions = LayoutOptions.StartAndExpand,
+				HorizontalTextAlignment = TextAlignment.Start,
+				LineBreakMode = LineBreakMode.TailTruncation,
+				Style = FindStyle ("SubProductDetails")
+			};
+			nameLabel.SetBinding (Label.TextProperty, "Name");
+			nameLabel.VerticalTextAlignment = TextAlignment.Start;
+			layout.Children.Add (nameLabel);
+
+			var priceLabel = new Label
+			{
+				HorizontalOptions = LayoutOptions.End,
+				HorizontalTextAlignment = TextAlignment.End,
+				Style = FindStyle ("SubProductDetails")
+			};
+			priceLabel.SetBinding (Label.TextProperty, "Price", stringFormat: "{0}");
+			priceLabel.VerticalTextAlignment = TextAlignment.Start;
+			layout.Children.Add (priceLabel);
+
+			return layout;
+		}
+
+		private Style FindStyle (string key)
+		{
+			object value;
+			if (Resources != null && Resources.TryGetValue (key, out value))
+				return (Style)value;
+			if (Application.Current != null && Application.Current.Resources != null && Application.Current.Resources.TryGetValue (key, out value))
+				return (Style)value;
+			return null;
+		}
+	}
+}
