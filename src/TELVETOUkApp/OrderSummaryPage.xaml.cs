@@ -1,4 +1,5 @@
 using TELVETO.ValueConverters;
+using TELVETO.ViewModel;
 using Xamarin.Forms;
 
 namespace TELVETO
@@ -6,6 +7,7 @@ namespace TELVETO
     public partial class OrderSummaryPage : ContentPage
     {
         private OrderSummaryViewModel _viewModel;
+        private ListView subDetailList;
         public OrderSummaryPage(OrderSummaryViewModel vm)
         {
             InitializeComponent();
@@ -18,11 +20,11 @@ namespace TELVETO
         private void RemoveRedundentViews(ImageSource imgSource)
         {
                       DataTemplate gridTemplate = (DataTemplate)subDetailList.ItemTemplate;
-            if (gridTemplate.LoadTemplate().Children.Count == (int)StackOrientation.Horizontal)
+            if (((Layout<View>)gridTemplate.CreateContent()).Children.Count == (int)StackOrientation.Horizontal)
             {
-                for (int i = 0; i < gridTemplate.LoadTemplate().Children.Count; i++)
+                for (int i = 0; i < ((Layout<View>)gridTemplate.CreateContent()).Children.Count; i++)
                 {
-                    View view = (View)gridTemplate.LoadTemplate().Children[i];
+                    View view = (View)((Layout<View>)gridTemplate.CreateContent()).Children[i];
                     if (view.GetType() == typeof(Image) && imgSource != null)
                     {
                         Image img = (Image)view;
@@ -30,7 +32,7 @@ namespace TELVETO
                     }
                     else if (view == null)
                     {
-                        gridTemplate.LoadTemplate().Children.Remove(view);
+                        ((Layout<View>)gridTemplate.CreateContent()).Children.Remove(view);
                     }
                 }
             }

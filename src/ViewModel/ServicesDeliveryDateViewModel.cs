@@ -15,6 +15,7 @@ namespace TELVETO.ViewModel
         private bool isNotValidTime;
         private string serviceavailable;
         private string serviceDescription;
+        private string serviceTimeInvalid;
 
         public Service SelectedService
         {
@@ -40,6 +41,12 @@ namespace TELVETO.ViewModel
             set { this.SetProperty(ref serviceDescription, value); }
         }
 
+        public string ServiceTimeInvalid
+        {
+            get { return serviceTimeInvalid; }
+            set { this.SetProperty(ref serviceTimeInvalid, value); }
+        }
+
         public ICommand ProceedToCart
         {
             get
@@ -53,6 +60,7 @@ namespace TELVETO.ViewModel
             MessagingCenter.Subscribe<ServiceDeliveryDate>(this, "RequestingServicesDeliveryDateRefresh", (sender) =>
              {
                  IsNotValidTime = false;
+                 ServiceTimeInvalid = string.Empty;
              });
 
             SelectedService = DataHelperServices.Instance.SelectedService;
@@ -105,6 +113,7 @@ namespace TELVETO.ViewModel
                     bool deliveryTimeValidityFailed = s.DeliveryTime < minimumDeliveryDateTime;
                     bool isHoliday = s.Configuration.HolidaySchedule == null ? false : s.Configuration.HolidaySchedule.Contains(s.DeliveryTime.ToString("yyyyMMdd"));
 
+                    ServiceTimeInvalid = isHoliday ? AppResources.Text_Holiday : string.Empty;
                     if (timingValidityFailed || startTimingValidityFailed || deliveryTimeValidityFailed || isHoliday)
                     {
                         IsNotValidTime = true;

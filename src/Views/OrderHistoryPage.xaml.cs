@@ -1,8 +1,4 @@
-using Acr.UserDialogs;
 using TELVETO.CustomViews;
-using TELVETO.Helpers;
-using TELVETO.Models;
-using TELVETO.Resources;
 using TELVETO.ViewModel;
 using System;
 using Xamanimation;

@@ -9,15 +9,8 @@ using Xamarin.Forms.Xaml;
 
 namespace TELVETO
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProductCatalog : ContentPage
     {
-        private WebBrowser webBrowser;
-        private TermsAndConditions termsAndConditions;
-        private PurchaseStoresView StoresView;
-
-        ProductsViewModel viewModel = new ProductsViewModel();
-
         private double lastContentHeight = 0;
         private Guid adsGuid;
         private Guid categoryGuid;
@@ -28,12 +21,5 @@ namespace TELVETO
 
         private CancellationTokenSource alertChangedCtSource;
         private string retrevedShopId;
-
-        public ProductCatalog()
-        {
-            InitializeComponent();
-            BindingContext = viewModel;
-            viewModel.PerformRefresh();
-        }
     }
 }

@@ -8,6 +8,9 @@ namespace TELVETO
     {
         private sealed partial class aj
         {
+            internal object[] parentValues;
+            internal ProductCatalog root;
+
             internal object LoadDataTemplate()
             {
                 var cellLayout = new StackLayout

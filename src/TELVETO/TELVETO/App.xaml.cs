@@ -5,19 +5,23 @@ using Newtonsoft.Json;
 using TELVETO.Localization;
 using TELVETO.Model;
 using TELVETO.Services;
-using TELVETO.Views.Common;
 using System;
 using System.Globalization;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
+using Device = Xamarin.Forms.Device;
 
 namespace TELVETO
 {
     public partial class App : Application
     {
+        public static AppDataModel AppUserData { get; set; } = new AppDataModel();
+        public static string AppUserFileName = "AppUserData.json";
+        public static string AppDataCaching = "AppDataCaching.json";
+        public static System.Collections.Generic.List<long> offerAppliedPL = new System.Collections.Generic.List<long>();
+
         public App()
         {
             InitializeComponent();

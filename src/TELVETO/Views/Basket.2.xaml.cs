@@ -3,15 +3,8 @@ using Xamarin.Forms.Xaml;
 
 namespace TELVETO
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class BasketPage : ContentPage
 	{
-		public BasketPage ()
-		{
-			InitializeComponent ();
-            this.Title = Localization.Translate("Text_menu_basket");
-        }
-
 		private object LoadBasketItemTemplate ()
 		{
 			var cell = new ViewCell ();
@@ -134,12 +127,9 @@ namespace TELVETO
 			return cell;
 		}
 
-		private Style FindStyle (string key)
+		private object LoadOptionTemplate ()
 		{
-			object value;
-			if (Resources != null && Resources.TryGetValue (key, out value))
-				return (Style)value;
-			return (Style)Application.Current.Resources[key];
+			return CreateSubProductView ();
 		}
 
 		private static string TranslateText (string key)

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TELVETO.ViewModel;
 using Xamarin.Essentials;
-using TELVETO.Interfaces;
 
 namespace TELVETO
 {

@@ -10,6 +10,12 @@ namespace TELVETO
 {
     public partial class OrderSummaryPage : ContentPage
     {
+        private OrderSummaryPage OrderSummaryViewPage;
+        private StackLayout summaryStack;
+        private StackLayout major;
+        private Image successImage;
+        private Image refundImage;
+
         private void InitializeComponent()
         {
             var pageStack = new StackLayout();
@@ -369,6 +375,30 @@ namespace TELVETO
         private static string Translate(string key)
         {
             return (string)new TranslateExtension { Text = key }.ProvideValue(null);
+        }
+
+        // Group header of the product list: the ordered product
+        private sealed class GroupHeaderTemplateLoader
+        {
+            internal object[] parentValues;
+            internal OrderSummaryPage root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.CreateOrderLineCell();
+            }
+        }
+
+        // Rows of the product list: its add-ons
+        private sealed class ItemTemplateLoader
+        {
+            internal object[] parentValues;
+            internal OrderSummaryPage root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.CreateSubDetailCell();
+            }
         }
     }
 }

@@ -1,4 +1,3 @@
-using TELVETO.Authentication;
 using TELVETO.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Essentials;

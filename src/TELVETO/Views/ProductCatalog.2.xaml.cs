@@ -12,6 +12,9 @@ namespace TELVETO
     {
         private sealed partial class ag
         {
+            internal object[] parentValues;
+            internal ProductCatalog root;
+
             internal object LoadDataTemplate()
             {
                 var cell = new ViewCell();

@@ -8,18 +8,13 @@ using Xamarin.Forms.Xaml;
 
 namespace TELVETO
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProductCatalog : ContentPage
     {
-        private CatalogViewModel viewModel;
-        CartViewModel cViewModel;
-        private PrsonalAccountViewModel prsonalAccountViewModel;
-        private void ChosenProductHandler(CatalogViewModel catYewModel, Product p)
-        {
-            Navigation.PushAsync(new ProductPage(viewModel, p));
-        }
+        private ProductCatalogViewModel viewModel;
+        BasketViewModel cViewModel;
+        private PersonalServiceViewModel prsonalAccountViewModel;
 
-        public ProductCatalog(CatalogViewModel viewModel)
+        public ProductCatalog(ProductCatalogViewModel viewModel)
         {
             this.viewModel = viewModel;
             this.cViewModel = cViewModel;

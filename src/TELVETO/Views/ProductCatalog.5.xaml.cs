@@ -1,6 +1,4 @@
 using TELVETO.Model;
-using TELVETO.ViewModels;
-using TELVETO.Helpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

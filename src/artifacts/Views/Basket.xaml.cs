@@ -3,15 +3,9 @@ using Xamarin.Forms.Xaml;
 
 namespace TELVETO
 {
-	[XamlCompilation (XamlCompilationOptions.Compile)]
 	[XamlFilePath ("Views/Basket.xaml")]
 	public partial class BasketPage : ContentPage
 	{
-		public BasketPage ()
-		{
-			InitializeComponent ();
-		}
-
 		private DataTemplate SubProductTemplate => new DataTemplate (CreateSubProductView);
 
 		private object CreateSubProductView ()
@@ -46,16 +40,5 @@ namespace TELVETO
 			layout.Children.Add (priceLabel);
 
 			return layout;
-		}
-
-		private Style FindStyle (string key)
-		{
-			object value;
-			if (Resources != null && Resources.TryGetValue (key, out value))
-				return (Style)value;
-			if (Application.Current != null && Application.Current.Resources != null && Application.Current.Resources.TryGetValue (key, out value))
-				return (Style)value;
-			return null;
-		}
-	}
+		}	}
 }

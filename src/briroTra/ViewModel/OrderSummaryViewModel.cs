@@ -122,6 +122,8 @@ namespace TELVETO.ViewModel
             }
         }
 
+        public ImageSource ProductImage { get; set; }
+
         private ObservableRangeCollection<ProductSummaryViewModel> _products = new ObservableRangeCollection<ProductSummaryViewModel>();
 
         public ObservableRangeCollection<ProductSummaryViewModel> Products

@@ -1,4 +1,3 @@
-using TELVETO.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Collections.Generic;
@@ -10,22 +9,8 @@ namespace TELVETO
     /// Implements the <see cref="ContentPage" />
     /// </summary>
     /// <seealso cref="ContentPage" />
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BasketPage : ContentPage
     {
-        #region Constructors And Destructors
-
-        /// <summary>
-        /// Initializes a new instance of the <see cref="BasketPage" /> class.
-        /// </summary>
-        public BasketPage()
-        {
-            InitializeComponent();
-            this.BindingContext = new BasketPageViewModel(Navigation);
-        }
-
-        #endregion
-
         #region Templates
 
         /// <summary>

@@ -54,6 +54,7 @@ namespace TELVETO.ViewModel
         public ICommand AddToCart => addToCart;
         public ICommand RemoveFromCart => removeFromCart;
         public ICommand OpenDealWindow => openDealWindow;
+        public ICommand LoadProductsSubcategoryCommand { get; }
         public ProductCatalogViewModel()
         {
          
@@ -282,6 +283,12 @@ namespace TELVETO.ViewModel
             removeFromCart = new Command(RemoveProductFromCart);
             showCart = new Command(DisplayCart);
             categoryNavigated = new Command(CategoryNavigated);
+            LoadProductsSubcategoryCommand = new Command((name) =>
+            {
+                var category = CatalogNavigator.FirstOrDefault(c => c.CategoryName == name as string);
+                if (category != null)
+                    CategoryNavigated(category);
+            });
 
             if (CatalogNavigator.Count > 0)
             {

@@ -1,6 +1,5 @@
 using MvvmHelpers;
 using Newtonsoft.Json;
-using TELVETO.Common.Helpers;
 using System;
 
 namespace TELVETO.Model

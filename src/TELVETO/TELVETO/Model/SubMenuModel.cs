@@ -1,6 +1,4 @@
 using MvvmHelpers;
-using TELVETO.Common;
-using TELVETO.Common.Helpers;
 using System.Collections.ObjectModel;
 
 namespace TELVETO.Model

@@ -100,6 +100,12 @@ namespace TELVETO.ViewModel
         }
 
         /// <summary>
+        /// Gets the selected service (the command parameter of CompleteOrder).
+        /// </summary>
+        /// <value>The selected service.</value>
+        public Service SelectedService => DataHelperServices.Instance.SelectedService;
+
+        /// <summary>
         /// Gets or sets a value indicating whether this <see cref="T:TELVETO.ViewModel.AddAddressViewModel"/> different address.
         /// </summary>
         /// <value><c>true</c> if different address; otherwise, <c>false</c>.</value>

@@ -10,16 +10,5 @@ namespace TELVETO
     /// </summary>
     public partial class ProductCatalog : ContentPage
     {
-        /// <summary>
-        /// Initialiser for the class.
-        /// </summary>
-        public ProductCatalog()
-        {
-            InitializeComponent();
-            ItemsListView.SetBinding(ListView.ItemsSourceProperty, "CatalogNavigator");
-            ItemsListView.SetBinding(IsEnabledProperty, "IsGroupDisabled");
-            ItemsListView.SetBinding(ListView.FooterProperty, "AvailabilityMessage");
-            ItemsListView.SetBinding(ListView.SelectedItemProperty, "DisplayedCatalog");
-        }
     }
 }

@@ -1,6 +1,5 @@
 using TELVETO.Model;
 using TELVETO.ViewModel;
-using TELVETO.WebServices;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
  

@@ -9,11 +9,6 @@ namespace TELVETO
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProductCatalog : ContentPage
     {
-        public ProductCatalog()
-        {
-            InitializeComponent();
-        }
-
         private void OnSubcategoryClicked(object sender, EventArgs e)
         {
             var btn = (Button)sender;

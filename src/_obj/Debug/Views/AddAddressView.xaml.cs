@@ -1,4 +1,3 @@
-using TELVETO.Helpers;
 using TELVETO.Model;
 using TELVETO.ViewModel;
 using Xamarin.Forms;

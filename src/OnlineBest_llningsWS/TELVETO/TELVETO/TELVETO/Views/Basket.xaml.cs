@@ -13,6 +13,7 @@ namespace TELVETO
         {
             BindingContext = new BasketViewModel();
             InitializeComponent();
+            this.Title = TranslateText("Text_menu_basket");
 
 
             (BindingContext as BasketViewModel).custWebView = customwebwindow;

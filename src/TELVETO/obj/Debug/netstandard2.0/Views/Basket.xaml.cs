@@ -10,6 +10,9 @@ namespace TELVETO
     {
         private sealed partial class n
         {
+            internal object[] parentValues;
+            internal BasketPage root;
+
             internal object LoadDataTemplate()
             {
                 var cell = new ViewCell();
@@ -167,6 +170,17 @@ namespace TELVETO
                 var translate = new TranslateExtension();
                 translate.Text = key;
                 return (string)((IMarkupExtension)translate).ProvideValue(null);
+            }
+        }
+
+        private sealed partial class q
+        {
+            internal object[] parentValues;
+            internal BasketPage root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.CreateSubProductView();
             }
         }
     }

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace TELVETO.CustomViews
+{
+    /// <summary>
+    /// Date picker opened from a button (Focus).
+    /// </summary>
+    public class CDatePicker : DatePicker
+    {
+    }
+}

@@ -1,0 +1,26 @@
+// Stand-in for Microsoft.AppCenter, .Analytics and .Crashes: crash and usage reporting. Records and sends nothing.
+using System;
+
+namespace Microsoft.AppCenter
+{
+    public static class AppCenter
+    {
+        public static void Start(string appSecret, params Type[] services)
+        {
+        }
+    }
+}
+
+namespace Microsoft.AppCenter.Analytics
+{
+    public class Analytics
+    {
+    }
+}
+
+namespace Microsoft.AppCenter.Crashes
+{
+    public class Crashes
+    {
+    }
+}
