@@ -14,7 +14,7 @@ public static class Program
 
 public static class TelvetoServer
 {
-    static readonly JsonSerializerOptions json = new(JsonSerializerDefaults.Web) { PropertyNamingPolicy = null };
+    static readonly JsonSerializerOptions json = new(JsonSerializerDefaults.Web) { PropertyNamingPolicy = null, ReadCommentHandling = JsonCommentHandling.Skip };
 
     /// <summary>The state of the server started last.</summary>
     public static Store Store { get; private set; }

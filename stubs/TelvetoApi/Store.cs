@@ -403,14 +403,14 @@ public class Store
         }
     }
 
-    /// <summary>Closes the payment window: an unpaid order fails (payment tried) or is cancelled (never tried).</summary>
+    /// <summary>Closes the payment window: an unpaid order is rejected (payment tried, gateway refused: 0) or cancelled (never tried: -1).</summary>
     public void ClosePayment(Order o)
     {
         lock (this)
         {
             if (o.PaymentStatus == 1)
             {
-                o.PaymentStatus = o.PaymentSubmitted ? -1 : 3;
+                o.PaymentStatus = o.PaymentSubmitted ? 0 : -1;
                 o.OrderStatus = o.PaymentSubmitted ? 102 : 120;
             }
             o.PaymentClosed = true;

@@ -56,6 +56,7 @@ namespace TELVETO
                 {
                     Application.Current.Resources["IsInternetDisconnected"] = false;
                 }
+                MessagingCenter.Send<Application, bool>(Application.Current, "InternetConnectivity", e.NetworkAccess == NetworkAccess.Internet);
             };
             var navPage = new NavigationPage(new LocationList())
             {

@@ -190,7 +190,7 @@ namespace TELVETO.Services
                 TableNo = service.SelectedTable,
                 ZIPCode = service.SelectedZIPCode,
                 DeliveryAddress = service.ServiceTypeId == 3 ? Instance.DeliveryAddress : null,
-                Instance.DeliveryNote,
+                DeliveryNote = service.ServiceTypeId == 3 ? Instance.DeliveryNote : null,
                 Instance.OrderNote,
                 Instance.Basket.TipPercentage,
                 Instance.Basket.TIPValue,
