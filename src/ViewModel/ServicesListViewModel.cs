@@ -18,6 +18,7 @@ namespace TELVETO.ViewModel
         private ICommand navigateBack;
         private ICommand navigateToServiceDeliveryDate;
         private ICommand closeZipCodePane;
+        private ICommand addNewAddress;
         private bool displayZipCodePane;
         private bool isValidLocation;
         private bool displayShipmentAdderessPane;
@@ -76,6 +77,14 @@ namespace TELVETO.ViewModel
             get
             {
                 return closeZipCodePane;
+            }
+        }
+
+        public ICommand AddNewAddress
+        {
+            get
+            {
+                return addNewAddress;
             }
         }
 
@@ -240,6 +249,23 @@ namespace TELVETO.ViewModel
                 DestinationCode = string.Empty;
             });
 
+            // another delivery address, entered on AddAddressView
+            addNewAddress = new Command(async () =>
+            {
+                var addressBefore = DataHelperServices.Instance.DeliveryAddress;
+                DataHelperServices.Instance.SelectedService.SelectedZIPCode = DestinationCode;
+                var addAddressView = new AddAddressView();
+                addAddressView.Disappearing += (sender, e) =>
+                {
+                    if (DataHelperServices.Instance.DeliveryAddress != addressBefore)
+                    {
+                        DataHelperServices.Instance.DeliveryAddress.HomePhone = DeliveryAddress.HomePhone;
+                        DeliveryAddress = DataHelperServices.Instance.DeliveryAddress;
+                    }
+                };
+                await Application.Current.MainPage.Navigation.PushModalAsync(addAddressView);
+            });
+
             navigateToServiceDeliveryDate = new Command(async () =>
             {
                 IsValidLocation = DataHelperServices.Instance.SelectedService.Configuration.AvailabilityZone.Contains(DestinationCode);
@@ -268,6 +294,7 @@ namespace TELVETO.ViewModel
                         if(DataHelperServices.Instance.MobileNumber != string.Empty)
                         {
                             DeliveryAddress.HomePhone = DataHelperServices.Instance.MobileNumber;
+                            OnPropertyChanged(nameof(DeliveryAddress));
                         }
                         
                         if (cachedAddress != string.Empty && cachedAddress != null)
@@ -302,6 +329,7 @@ namespace TELVETO.ViewModel
                     DataHelperServices.Instance.DeliveryAddress.ZIPCode = DestinationCode;
                     DataHelperServices.Instance.DeliveryAddress.StreetName = DeliveryAddress.StreetName;
                     DataHelperServices.Instance.DeliveryNote = DeliveryNote;
+                    DependencyService.Get<ISaveAndLoad>().SaveText(App.AppDataCaching, JsonConvert.SerializeObject(DataHelperServices.Instance.DeliveryAddress));
                     await Application.Current.MainPage.Navigation.PushAsync(new ServiceDeliveryDate());
                 }
             });

@@ -147,7 +147,8 @@ public static class TelvetoServer
             var state = o.PaymentStatus == 2 ? "Paid" : o.PaymentClosed ? "Closed" : o.PaymentSubmitted ? "Submitted, awaiting approval" : "Awaiting payment";
             return Results.Content($"<html><body><h1>Pay {WebUtility.HtmlEncode(o.Location.Name)}</h1><p>Order {o.OrderId}: {o.TotalValue:0.00} SEK</p><p>{state}</p>" +
                 $"<form action=\"/confirm\" method=\"get\"><input type=\"hidden\" name=\"orderId\" value=\"{o.OrderId}\"/>" +
-                "<input name=\"card\" placeholder=\"Card number\"/><input name=\"expiry\" placeholder=\"MM/YY\"/><button>Pay</button></form></body></html>", "text/html");
+                "<input name=\"card\" placeholder=\"Card number\"/><input name=\"expiry\" placeholder=\"MM/YY\"/><button>Pay</button></form>" +
+                $"<p><a href=\"https://app.bankid.com/?autostarttoken={o.PaymentReference}\">Pay with BankID</a></p></body></html>", "text/html");
         });
 
         app.MapGet("/confirm", (long orderId, string card, string expiry) =>
@@ -170,7 +171,9 @@ public static class TelvetoServer
                         }
                     };
             }
-            return Results.Content($"<html><body><p>Payment for order {o.OrderId} submitted. Close this window.</p></body></html>", "text/html");
+            // the gateway then returns to the app's return address (BasketPage intercepts it)
+            return Results.Content($"<html><body><p>Payment for order {o.OrderId} submitted.</p><p><a href=\"https://dev.cylevo.com/klarna/return?orderId={o.OrderId}" +
+                $"&klarna_pgw_state={(o.PaymentStatus == 2 ? "success" : "failure")}\">Back to the shop</a></p></body></html>", "text/html");
         });
 
         app.MapGet("/Handlers/ReceiptHandler.ashx", (long orderid, string userId) =>

@@ -96,7 +96,7 @@ public class Product
     public List<AddOnGroup> CProds { get; set; }
 }
 
-/// <summary>Time window of a category or a product discount: AT 1 daily, 2 on the weekdays in AO; only the times of VF/VT count.</summary>
+/// <summary>Time window of a category, or of a product's sale at price AP (the app sells a product only inside one): AT 1 daily, 2 on the weekdays in AO; only the times of VF/VT count.</summary>
 public class Avail
 {
     public int AT { get; set; }

@@ -294,8 +294,8 @@ namespace Xamarin.Forms
         {
             if (ModalPages.Count == 0) throw new InvalidOperationException("PopModalAsync failed because modal stack is currently empty.");
             var page = ModalPages[ModalPages.Count - 1];
-            if (_started) page.SendDisappearing();
             ModalPages.RemoveAt(ModalPages.Count - 1);
+            if (_started) page.SendDisappearing();
             RemoveLogicalChild(page);
             if (_started) VisiblePage?.SendAppearing();
             Hooks.Changed?.Invoke();

@@ -1,10 +1,28 @@
 using TELVETO;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 namespace TELVETO
 {
     public partial class BasketPage : ContentPage
     {
+        /// <summary>
+        /// Joins the cart's templates to the XAML's CartItemTemplateSelector as the XAML build does
+        /// (then gives it to the cart list): a normal row from n (its add-on rows from q), a discounted row from LoadBasketItemTemplate.
+        /// </summary>
+        private void LoadCartTemplates()
+        {
+            var selector = (CartItemTemplateSelector)Resources["CartItemTemplateSelector"];
+            var normalProduct = new DataTemplate();
+            ((IDataTemplate)normalProduct).LoadTemplate = new n
+            {
+                parentValues = new object[] { normalProduct, selector, Resources, this },
+                root = this
+            }.LoadDataTemplate;
+            selector.NormalProduct = normalProduct;
+            selector.DiscountedProduct = new DataTemplate(LoadBasketItemTemplate);
+            cartList.ItemTemplate = selector;
+        }
     }
 }

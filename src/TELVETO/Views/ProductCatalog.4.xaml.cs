@@ -20,6 +20,7 @@ namespace TELVETO
             this.cViewModel = cViewModel;
 
             InitializeComponent();
+            LoadTemplates();
             BindingContext = this.viewModel;
         }
 

@@ -12,6 +12,19 @@ namespace TELVETO
         {
             BindingContext = new ProductCatalogViewModel();
             InitializeComponent();
+            LoadTemplates();
+        }
+
+        //The compiled XAML's templates: product rows by ProductTemplateSelector, subcategory headers, category bar
+        private void LoadTemplates()
+        {
+            var parentValues = new object[] { Resources, this };
+            var selector = (ProductTemplateSelector)Resources["productDataTemplateSelector"];
+            selector.BackgroundImage = new DataTemplate(() => new ProductTemplate { root = this, parentValues = parentValues }.LoadDataTemplate());
+            selector.NoImage = new DataTemplate(CreateProductCell);
+            selector.NoImageNoDesc = new DataTemplate(() => new aj { root = this, parentValues = parentValues }.LoadDataTemplate());
+            ItemsListView.GroupHeaderTemplate = CreateSubcategoryHeaderTemplate();
+            CategorySlider.ItemTemplate = new DataTemplate(CreateCategoryItemView);
         }
                     
         protected override void OnAppearing()

@@ -33,7 +33,7 @@ namespace Xamarin.Forms.Platform
                         screen.Loop.Post(_ =>
                         {
                             try { screen.Render(); screen.Execute(command); }
-                            catch (Exception e) { Console.WriteLine("? " + e.Message); }
+                            catch (Exception e) { Console.WriteLine("? " + e.Message.Split('\n')[0]); }
                         }, null);
                 }
                 screen.Loop.Stop();

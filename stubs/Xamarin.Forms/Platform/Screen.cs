@@ -37,6 +37,7 @@ namespace Xamarin.Forms.Platform
         readonly bool _echo;
         StringBuilder _sb;
         string _lastLabel, _printed;
+        readonly Action<Uri> _openUri;
 
         internal Application App;
 
@@ -47,7 +48,7 @@ namespace Xamarin.Forms.Platform
             Loop.Error = e => Write("[error] " + e.GetType().Name + ": " + e.Message);
             if (echo) Loop.Idle = PrintIfChanged;
             Hooks.BeginInvokeOnMainThread = a => Loop.Post(_ => a(), null);
-            Hooks.OpenUri = uri => Write("[open] " + uri);
+            Hooks.OpenUri = _openUri = uri => Write("[open] " + uri);
             Hooks.DisplayAlert = (page, title, message, accept, cancel) =>
             {
                 var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -120,6 +121,7 @@ namespace Xamarin.Forms.Platform
         {
             Loop.Stop();
             if (Loop.Thread != null && Loop.Thread != Thread.CurrentThread) Loop.Thread.Join(1000);
+            if (Hooks.OpenUri != _openUri) return; // a newer screen owns the hooks
             Hooks.BeginInvokeOnMainThread = null;
             Hooks.OpenUri = null;
             Hooks.DisplayAlert = null;
@@ -210,7 +212,7 @@ namespace Xamarin.Forms.Platform
                 : candidates.FirstOrDefault(t => string.Equals(t.Key, key, StringComparison.OrdinalIgnoreCase))
                   ?? candidates.FirstOrDefault(t => t.Kind == key.ToLowerInvariant())
                   ?? candidates.FirstOrDefault(t => t.Key.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0);
-            if (found == null) throw new InvalidOperationException($"no \"{key}\" to {(kind == null ? "tap" : kind("entry") ? "type into" : "pick in")} on this screen:\n{_sb}");
+            if (found == null) throw new InvalidOperationException($"no \"{key}\" on this screen:\n{_sb}");
             if (found.Disabled) throw new InvalidOperationException($"[{found.Number}] is disabled");
             return found;
         }
@@ -300,11 +302,12 @@ namespace Xamarin.Forms.Platform
             if (page == null) return "(no page)\n";
             if (page is NavigationPage nav && nav.CurrentPage is Page top && NavigationPage.GetHasNavigationBar(top) && !string.IsNullOrEmpty(top.Title))
                 Line(0, "== " + Clean(top.Title) + " ==");
-            Walk(page, false, 0, false);
+            Walk(page, false, 0, null);
             return _sb.ToString();
         }
 
-        void Walk(Element e, bool disabled, int indent, bool quiet)
+        // within: the text of the numbered area (tap gesture, row) this element is part of
+        void Walk(Element e, bool disabled, int indent, string within)
         {
             if (e is VisualElement ve)
             {
@@ -312,16 +315,17 @@ namespace Xamarin.Forms.Platform
                 disabled |= !ve.IsEnabled || ve.InputTransparent;
             }
             bool taps = e is View v && v.TapRecognizers.Any();
+            bool Same(string key) => within != null && (key.Length == 0 || key == within); // the same touch as the area's
             switch (e)
             {
                 case Label l:
                     var text = Clean(l.Text);
-                    if (taps) Add(e, "tap", text, disabled, indent);
-                    else if (text.Length > 0) { if (!quiet) Line(indent, text); _lastLabel = text; }
+                    if (taps && !Same(text)) Add(e, "tap", text, disabled, indent);
+                    else if (text.Length > 0) { if (within == null) Line(indent, text); _lastLabel = text; }
                     return;
                 case Button b: Add(e, "button", Clean(b.Text) is string s && s.Length > 0 ? s : ImageName(b.ImageSource ?? b.Image), disabled, indent); return;
                 case ImageButton ib: Add(e, "image button", ImageName(ib.Source), disabled, indent); return;
-                case Image img: if (taps) Add(e, "tap image", ImageName(img.Source), disabled, indent); return;
+                case Image img: if (taps && !Same(ImageName(img.Source))) Add(e, "tap image", ImageName(img.Source), disabled, indent); return;
                 case InputView input:
                     var kind = input is Editor ? "editor" : "entry";
                     Add(new Target { Element = e, Kind = kind, Disabled = disabled, Key = $"{input.Placeholder} {_lastLabel}".Trim() },
@@ -345,19 +349,18 @@ namespace Xamarin.Forms.Platform
                         if (child is Cell row && !row.IsGroupHeader && list.SelectionMode != ListViewSelectionMode.None && !HasControls(row))
                         {
                             Add(new Target { Element = row, List = list, Kind = "row", Disabled = disabled, Key = Summary(row) }, indent, "(row" + Off(disabled) + ") " + Summary(row));
-                            foreach (var c in row.VisualChildren.ToList()) Walk(c, disabled, indent + 1, true);
+                            foreach (var c in row.VisualChildren.ToList()) Walk(c, disabled, indent + 1, Summary(row));
                         }
-                        else Walk(child, disabled, indent, quiet);
+                        else Walk(child, disabled, indent, within);
                     }
                     return;
             }
-            if (taps)
+            if (taps && !Same(Summary(e)))
             {
-                Add(e, "tap", Summary(e), disabled, indent);
-                indent++;
-                quiet = true;
+                within = Summary(e);
+                Add(e, "tap", within, disabled, indent++);
             }
-            foreach (var c in Children(e).ToList()) Walk(c, disabled, indent, quiet);
+            foreach (var c in Children(e).ToList()) Walk(c, disabled, indent, within);
         }
 
         // a row with its own buttons or gestures is used through them, not as a whole

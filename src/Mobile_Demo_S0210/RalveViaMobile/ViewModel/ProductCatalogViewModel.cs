@@ -298,6 +298,22 @@ namespace TELVETO.ViewModel
             }
 
             CheckHoliydays();
+            CheckOffers();
+        }
+
+        //The offers button shows when the location has deals; a deal to notify (NotifyType 1) that is on now opens the in-app notice
+        private async void CheckOffers()
+        {
+            try
+            {
+                var deals = await DataHelperServices.LoadSpecialBaskets();
+                Application.Current.Resources["HasMyOffers"] = deals.Count > 0;
+                if (deals.Any(d => d.NotifyType == 1 && ShoppingHelperServices.GetAvailabilityDiscription(d.Availabilities).IsActive))
+                {
+                    await App.Current.MainPage.Navigation.PushModalAsync(new Views.InAppNotificationView(), false);
+                }
+            }
+            catch { }
         }
 
         private void CheckHoliydays()

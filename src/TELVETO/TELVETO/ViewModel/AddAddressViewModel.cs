@@ -84,6 +84,7 @@ namespace TELVETO.ViewModel
                     }
                     else
                     {
+                        DataHelperServices.Instance.DeliveryAddress = this.DeliveryAddress;
                         await Application.Current.MainPage.Navigation.PopModalAsync(true);
                     }
                 });

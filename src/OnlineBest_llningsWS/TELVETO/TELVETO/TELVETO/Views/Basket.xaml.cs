@@ -13,6 +13,7 @@ namespace TELVETO
         {
             BindingContext = new BasketViewModel();
             InitializeComponent();
+            LoadCartTemplates();
             this.Title = TranslateText("Text_menu_basket");
 
 

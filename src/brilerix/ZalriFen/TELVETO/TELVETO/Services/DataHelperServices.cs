@@ -123,7 +123,8 @@ namespace TELVETO.Services
 
         public static async Task<List<SpecialBasketModel>> LoadSpecialBaskets()
         {
-            var deals = JArray.Parse(await Send(HttpMethod.Get, $"/api/locations/{Instance.SelectedLocation.Id}/deals"));
+            var deals = JsonConvert.DeserializeObject<JArray>(await Send(HttpMethod.Get, $"/api/locations/{Instance.SelectedLocation.Id}/deals"),
+                new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
             return deals.Select(d =>
             {
                 var deal = d.ToObject<SpecialBasketModel>();
