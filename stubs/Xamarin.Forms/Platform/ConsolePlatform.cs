@@ -23,6 +23,8 @@ namespace Xamarin.Forms.Platform
             var screen = s_console;
             screen.App = app;
             screen.Loop.Post(_ => app.SendStart(), null);
+            // work done off the main thread (background loads) shows at the next tick
+            var tick = new Timer(_ => screen.Loop.Post(__ => { }, null), null, 500, 500);
             new Thread(() =>
             {
                 string line;
@@ -39,6 +41,7 @@ namespace Xamarin.Forms.Platform
                 screen.Loop.Stop();
             }) { IsBackground = true, Name = "stdin" }.Start();
             screen.Loop.Run();
+            tick.Dispose();
         }
 
         /// <summary>Creates the app on a new main loop and starts it; the Screen drives it as a person would.</summary>
