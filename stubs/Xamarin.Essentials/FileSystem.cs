@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials FileSystem: the app's cache folder, a real folder under the temp dir.
+// Stand-in for Xamarin.Essentials FileSystem: the app's cache folder, a real folder under the temp dir (one per run).
 using System.IO;
 
 namespace Xamarin.Essentials
@@ -9,7 +9,7 @@ namespace Xamarin.Essentials
         {
             get
             {
-                var dir = Path.Combine(Path.GetTempPath(), "TELVETO", "cache");
+                var dir = Path.Combine(Path.GetTempPath(), "TELVETO", "cache-" + System.Diagnostics.Process.GetCurrentProcess().Id);
                 Directory.CreateDirectory(dir);
                 return dir;
             }

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -258,7 +259,18 @@ namespace Xamarin.Forms.Platform
         {
             var web = FindAll<WebView>().FirstOrDefault();
             if (web == null) throw new InvalidOperationException("no web page on this screen");
-            if (!web.NavigateTo(url) && !strict) Write("[web] cancelled: " + url);
+            if (!web.NavigateTo(url)) { if (!strict) Write("[web] cancelled: " + url); return; }
+            // the web view loads the page; a redirect is the page navigating on
+            if (!url.StartsWith("http", StringComparison.OrdinalIgnoreCase)) return;
+            try
+            {
+                using (var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { Timeout = TimeSpan.FromSeconds(5) })
+                {
+                    var response = http.GetAsync(url).GetAwaiter().GetResult();
+                    if (response.Headers.Location != null) Web(new Uri(new Uri(url), response.Headers.Location).ToString(), false);
+                }
+            }
+            catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException) { Write("[web] not loaded: " + url); }
         }
 
         IEnumerable<T> FindAll<T>() where T : Element
