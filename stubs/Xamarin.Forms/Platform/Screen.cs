@@ -260,8 +260,9 @@ namespace Xamarin.Forms.Platform
             var web = FindAll<WebView>().FirstOrDefault();
             if (web == null) throw new InvalidOperationException("no web page on this screen");
             if (!web.NavigateTo(url)) { if (!strict) Write("[web] cancelled: " + url); return; }
-            // the web view loads the page; a redirect is the page navigating on
-            if (!url.StartsWith("http", StringComparison.OrdinalIgnoreCase)) return;
+            // the web view loads the page (only pages served on this machine); a redirect is the page navigating on
+            if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || !uri.Scheme.StartsWith("http")) return;
+            if (!uri.IsLoopback) { Write("[web] not loaded: " + url); return; }
             try
             {
                 using (var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { Timeout = TimeSpan.FromSeconds(5) })
