@@ -198,7 +198,8 @@ namespace Xamarin.Forms.Platform
                 case "web": Web(arg, false); break;
                 case "sleep": App.SendSleep(); break;
                 case "resume": App.SendResume(); break;
-                default: throw new InvalidOperationException("commands: tap N, type N text, pick N value, back, web URL, sleep, resume, quit");
+                case "network": Xamarin.Essentials.Connectivity.SetNetworkAccess((Xamarin.Essentials.NetworkAccess)Enum.Parse(typeof(Xamarin.Essentials.NetworkAccess), arg, true)); break;
+                default: throw new InvalidOperationException("commands: tap N, type N text, pick N value, back, web URL, sleep, resume, network none|internet, quit");
             }
         }
 
