@@ -55,6 +55,14 @@ namespace Xamarin.Forms
             if (_command != null && !_command.CanExecute(parameter)) _owner.SetTriggerValue(VisualElement.IsEnabledProperty, this, false);
             else _owner.ClearTriggerValue(VisualElement.IsEnabledProperty, this);
         }
+        // a tap on the console: Command (if it can execute), then Clicked
+        public bool Click(object parameter, Action clicked)
+        {
+            if (!_owner.IsEnabled) return false;
+            if (_command != null && _command.CanExecute(parameter)) _command.Execute(parameter);
+            clicked();
+            return true;
+        }
     }
 
     public class Button : View
@@ -95,15 +103,7 @@ namespace Xamarin.Forms
 
         public event EventHandler Clicked;
 
-        // a tap on the console: Command (if it can execute), then Clicked
-        internal bool SendClicked()
-        {
-            if (!IsEnabled) return false;
-            var cmd = Command;
-            if (cmd != null && cmd.CanExecute(CommandParameter)) cmd.Execute(CommandParameter);
-            Clicked?.Invoke(this, EventArgs.Empty);
-            return true;
-        }
+        internal bool SendClicked() => _state.Click(CommandParameter, () => Clicked?.Invoke(this, EventArgs.Empty));
     }
 
     public class ImageButton : View
@@ -122,14 +122,7 @@ namespace Xamarin.Forms
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public event EventHandler Clicked;
 
-        internal bool SendClicked()
-        {
-            if (!IsEnabled) return false;
-            var cmd = Command;
-            if (cmd != null && cmd.CanExecute(CommandParameter)) cmd.Execute(CommandParameter);
-            Clicked?.Invoke(this, EventArgs.Empty);
-            return true;
-        }
+        internal bool SendClicked() => _state.Click(CommandParameter, () => Clicked?.Invoke(this, EventArgs.Empty));
     }
 
     public class Image : View

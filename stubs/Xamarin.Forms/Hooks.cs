@@ -10,6 +10,5 @@ namespace Xamarin.Forms
         public static Action<Uri> OpenUri;                               // null => Console.WriteLine
         public static Func<Page, string, string, string, string, Task<bool>> DisplayAlert; // (page,title,message,accept,cancel)
         public static Func<Page, string, string, string, string[], Task<string>> DisplayActionSheet; // (page,title,cancel,destruction,buttons)
-        public static Action Changed;                                    // raised after navigation/modal stack changes
     }
 }

@@ -151,7 +151,6 @@ namespace Xamarin.Forms
                 }
             }
             foreach (var c in old.Where(c => !_rows.Contains(c))) RemoveLogicalChild(c);
-            Hooks.Changed?.Invoke();
         }
 
         // a row is kept for an item it already shows, otherwise made from the (selected) template

@@ -189,7 +189,6 @@ namespace Xamarin.Forms
             Stack.Add(page);
             AddLogicalChild(page);
             if (visible) page.SendAppearing();
-            Hooks.Changed?.Invoke();
         }
 
         internal Page Pop()
@@ -201,7 +200,6 @@ namespace Xamarin.Forms
             Stack.Remove(page);
             RemoveLogicalChild(page);
             if (visible) CurrentPage.SendAppearing();
-            Hooks.Changed?.Invoke();
             return page;
         }
 
@@ -212,7 +210,6 @@ namespace Xamarin.Forms
             if (visible) CurrentPage.SendDisappearing();
             foreach (var p in Stack.Skip(1).ToList()) { Stack.Remove(p); RemoveLogicalChild(p); }
             if (visible) CurrentPage.SendAppearing();
-            Hooks.Changed?.Invoke();
         }
 
         internal override void SendAppearing() { base.SendAppearing(); CurrentPage?.SendAppearing(); }
@@ -251,7 +248,6 @@ namespace Xamarin.Forms
                 if (value != null) AddLogicalChild(value);
                 OnPropertyChanged();
                 if (_started && ModalPages.Count == 0) value?.SendAppearing();
-                Hooks.Changed?.Invoke();
             }
         }
 
@@ -273,7 +269,6 @@ namespace Xamarin.Forms
             OnStart();
             _started = true;
             VisiblePage?.SendAppearing();
-            Hooks.Changed?.Invoke();
         }
         internal void SendSleep() => OnSleep();
         internal void SendResume() => OnResume();
@@ -287,7 +282,6 @@ namespace Xamarin.Forms
             ModalPages.Add(page);
             AddLogicalChild(page);
             if (_started) page.SendAppearing();
-            Hooks.Changed?.Invoke();
         }
 
         internal Page PopModal()
@@ -298,7 +292,6 @@ namespace Xamarin.Forms
             if (_started) page.SendDisappearing();
             RemoveLogicalChild(page);
             if (_started) VisiblePage?.SendAppearing();
-            Hooks.Changed?.Invoke();
             return page;
         }
 
