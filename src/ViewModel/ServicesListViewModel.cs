@@ -329,7 +329,7 @@ namespace TELVETO.ViewModel
                     DataHelperServices.Instance.DeliveryAddress.ZIPCode = DestinationCode;
                     DataHelperServices.Instance.DeliveryAddress.StreetName = DeliveryAddress.StreetName;
                     DataHelperServices.Instance.DeliveryNote = DeliveryNote;
-                    DependencyService.Get<ISaveAndLoad>().SaveText(App.AppDataCaching, JsonConvert.SerializeObject(DataHelperServices.Instance.DeliveryAddress));
+                    StorageHelperServices.SetLocallyCached(DataHelperServices.Instance.DeliveryAddress, App.AppDataCaching, true);
                     await Application.Current.MainPage.Navigation.PushAsync(new ServiceDeliveryDate());
                 }
             });

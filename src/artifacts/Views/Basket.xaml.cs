@@ -40,5 +40,6 @@ namespace TELVETO
 			layout.Children.Add (priceLabel);
 
 			return layout;
-		}	}
+		}
+	}
 }

@@ -23,7 +23,7 @@ namespace TELVETO.Services
 			return data;
 		}
 
-        public static void SetLocallyCached(AppDataModel payload, string filename, bool overwriteifExist = false)
+        public static void SetLocallyCached(object payload, string filename, bool overwriteifExist = false)
         {
             try
             {
