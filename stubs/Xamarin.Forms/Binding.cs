@@ -125,7 +125,7 @@ namespace Xamarin.Forms
                 PropertyChangedEventHandler h = (s, e) =>
                 {
                     if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == name || (name == "Item" && e.PropertyName.StartsWith("Item")))
-                        Apply();
+                        Device.OnMainThread(Apply);
                 };
                 npc.PropertyChanged += h;
                 _unsubscribe.Add(() => npc.PropertyChanged -= h);

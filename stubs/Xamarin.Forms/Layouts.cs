@@ -265,7 +265,7 @@ namespace Xamarin.Forms
                 Rebuild();
             }
 
-            void Changed(object sender, NotifyCollectionChangedEventArgs e) => Rebuild();
+            void Changed(object sender, NotifyCollectionChangedEventArgs e) => Device.OnMainThread(Rebuild);
 
             public void Rebuild()
             {

@@ -124,7 +124,7 @@ namespace Xamarin.Forms
             if (o is INotifyCollectionChanged n && !_watched.Contains(n)) { n.CollectionChanged += SourceChanged; _watched.Add(n); }
         }
 
-        void SourceChanged(object s, NotifyCollectionChangedEventArgs e) => Refresh(e.Action == NotifyCollectionChangedAction.Reset);
+        void SourceChanged(object s, NotifyCollectionChangedEventArgs e) => Device.OnMainThread(() => Refresh(e.Action == NotifyCollectionChangedAction.Reset));
 
         // rows are kept for items still shown, unless the templates or the whole source changed (reset)
         internal override void Refresh(bool reset = false)

@@ -157,6 +157,13 @@ namespace Xamarin.Forms
             else action();
         }
 
+        // a change made on another thread reaches the view on the main thread
+        internal static void OnMainThread(Action action)
+        {
+            if (Hooks.IsInvokeRequired?.Invoke() == true) BeginInvokeOnMainThread(action);
+            else action();
+        }
+
         [Obsolete("Use Launcher.OpenAsync")]
         public static void OpenUri(Uri uri)
         {

@@ -3,7 +3,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using TELVETO.Model;
 using TELVETO.Services;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
 
@@ -47,8 +46,8 @@ namespace TELVETO.Tests
             StartApp();
             DataHelperServices.Instance.API_Key = "wrong";
 
-            Connectivity.SetNetworkAccess(NetworkAccess.None);
-            Connectivity.SetNetworkAccess(NetworkAccess.Internet);
+            Screen.Do("network none");
+            Screen.Do("network internet");
 
             Assert.True(Screen.WaitFor(Localization.AppResources.NoInternetMsg), Screen.Text);
         }

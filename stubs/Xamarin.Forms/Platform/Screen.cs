@@ -49,6 +49,7 @@ namespace Xamarin.Forms.Platform
             Loop.Error = e => Write("[error] " + e.GetType().Name + ": " + e.Message);
             if (echo) Loop.Idle = PrintIfChanged;
             Hooks.BeginInvokeOnMainThread = a => Loop.Post(_ => a(), null);
+            Hooks.IsInvokeRequired = () => Thread.CurrentThread != Loop.Thread;
             Hooks.OpenUri = _openUri = uri => Write("[open] " + uri);
             Hooks.DisplayAlert = (page, title, message, accept, cancel) =>
             {
@@ -124,6 +125,7 @@ namespace Xamarin.Forms.Platform
             if (Loop.Thread != null && Loop.Thread != Thread.CurrentThread) Loop.Thread.Join(1000);
             if (Hooks.OpenUri != _openUri) return; // a newer screen owns the hooks
             Hooks.BeginInvokeOnMainThread = null;
+            Hooks.IsInvokeRequired = null;
             Hooks.OpenUri = null;
             Hooks.DisplayAlert = null;
             Hooks.DisplayActionSheet = null;
