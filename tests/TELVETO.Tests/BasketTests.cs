@@ -262,6 +262,7 @@ namespace TELVETO.Tests
             Add("Drinks/Soft drinks", "Mineral water");
             Clock.Now = Noon.AddHours(10.5);
             Screen.Tap("CampaignIcon.png"); // the deals page asks the server, whose time the app keeps
+            Assert.True(Screen.WaitFor("Pizza Monday"), Screen.Text);
             Screen.Back();
             OpenBasket();
             var orders = TelvetoServer.Store.Orders.Count;
