@@ -20,11 +20,11 @@ namespace TELVETO
         private void RemoveRedundentViews(ImageSource imgSource)
         {
                       DataTemplate gridTemplate = (DataTemplate)subDetailList.ItemTemplate;
-            if (((Layout<View>)gridTemplate.CreateContent()).Children.Count == (int)StackOrientation.Horizontal)
+            if (((Layout<View>)((ViewCell)gridTemplate.CreateContent()).View).Children.Count == (int)StackOrientation.Horizontal)
             {
-                for (int i = 0; i < ((Layout<View>)gridTemplate.CreateContent()).Children.Count; i++)
+                for (int i = 0; i < ((Layout<View>)((ViewCell)gridTemplate.CreateContent()).View).Children.Count; i++)
                 {
-                    View view = (View)((Layout<View>)gridTemplate.CreateContent()).Children[i];
+                    View view = (View)((Layout<View>)((ViewCell)gridTemplate.CreateContent()).View).Children[i];
                     if (view.GetType() == typeof(Image) && imgSource != null)
                     {
                         Image img = (Image)view;
@@ -32,7 +32,7 @@ namespace TELVETO
                     }
                     else if (view == null)
                     {
-                        ((Layout<View>)gridTemplate.CreateContent()).Children.Remove(view);
+                        ((Layout<View>)((ViewCell)gridTemplate.CreateContent()).View).Children.Remove(view);
                     }
                 }
             }

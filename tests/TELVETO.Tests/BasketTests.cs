@@ -2,8 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Security;
 using TELVETO.Localization;
 using TELVETO.Model;
 using TELVETO.Services;
@@ -326,9 +330,29 @@ namespace TELVETO.Tests
             Assert.Empty(DataHelperServices.Instance.cart);
             if (!submitted) return;
 
+            DataHelperServices.Instance.API_Key = "wrong";
+            Screen.Tap(T("Text_ordersummary_navigatelink"));
+            Assert.True(Screen.WaitFor("Invalid API key"), Screen.Text);
+            Screen.Answer("OK");
+            Assert.Contains(T("Error_payment_failed"), Screen.Text);
+            DataHelperServices.Instance.API_Key = "telveto-api-key";
             Screen.Tap(T("Text_ordersummary_navigatelink"));
             Assert.True(Screen.WaitFor("************1111"), Screen.Text);
             Assert.Contains("VISA", Screen.Text);
+        }
+
+        [Fact]
+        public void PaymentSessionIsSignedWithTheAppsOwnKey()
+        {
+            var session = JObject.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(ShoppingHelperServices.PaymentSessionBuilder(116m, "user-1"))));
+            var publicKey = (RsaKeyParameters)PublicKeyFactory.CreateKey(Convert.FromBase64String(ShoppingHelperServices.GetAsymmetricCiphers(false)));
+            var verifier = SignerUtilities.GetSigner("SHA-256withRSA");
+            verifier.Init(false, publicKey);
+            var data = Encoding.UTF8.GetBytes((string)session["data"]);
+            verifier.BlockUpdate(data, 0, data.Length);
+
+            Assert.True(verifier.VerifySignature(Convert.FromBase64String((string)session["signature"])));
+            Assert.True(publicKey.Modulus.BitLength >= 2048);
         }
 
         #endregion

@@ -192,6 +192,38 @@ namespace TELVETO.Tests
         }
 
         [Fact]
+        public void StoredPreviousOrderThatIsNotListedLeavesTheHistoryWorking()
+        {
+            var user = RegisteredUser();
+            Order(user, 1, Item(103));
+            var cache = Path.Combine(DataDir, App.AppUserFileName);
+            var cached = JsonConvert.DeserializeObject<AppDataModel>(File.ReadAllText(cache));
+            cached.PreviousOrder = new PreviousOrder { DeviceOrderId = 42 };
+            File.WriteAllText(cache, JsonConvert.SerializeObject(cached));
+
+            Open("My orders", waitFor: "Capricciosa");
+            Screen.Tap("Capricciosa");
+
+            Assert.True(Screen.WaitFor("Your table number"), Screen.Text);
+            Assert.DoesNotContain(Screen.Log, l => l.StartsWith("[error]"));
+        }
+
+        [Fact]
+        public void FailingTermsCallShowsTheNoInternetAlertAndEndsTheWait()
+        {
+            RegisteredUser();
+            Open("Settings", waitFor: "Personal details");
+            DataHelperServices.Instance.API_Key = "wrong";
+
+            Screen.Tap("Personal details");
+
+            Assert.True(Screen.WaitFor(Localization.AppResources.NoInternetMsg), Screen.Text);
+            Screen.Answer("OK");
+            Assert.True(Screen.WaitFor("(button) Save"), Screen.Text);
+            Assert.DoesNotContain("(busy)", Screen.Text);
+        }
+
+        [Fact]
         public void PersonalDetailsAreNotOfferedBeforeTheUserIsRegistered()
         {
             Open("Settings", waitFor: "Payment settings");

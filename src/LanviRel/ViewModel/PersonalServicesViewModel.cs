@@ -3,6 +3,7 @@ using System.Windows.Input;
 using System.Threading.Tasks;
 using MvvmHelpers;
 using Newtonsoft.Json;
+using TELVETO.Localization;
 using TELVETO.Model;
 using TELVETO.Services;
 using Xamarin.Forms;
@@ -241,7 +242,19 @@ namespace TELVETO.ViewModel
             Task.Run(async () =>
             {
                 IsBusy = true;
-                await DataHelperServices.FetchTermsAgreement();
+                try
+                {
+                    await DataHelperServices.FetchTermsAgreement();
+                }
+                catch (Exception)
+                {
+                    IsBusy = false;
+                    Device.BeginInvokeOnMainThread(async () =>
+                    {
+                        await Application.Current.MainPage.DisplayAlert(AppResources.NoInternetTitle, AppResources.NoInternetMsg, "OK");
+                    });
+                    return;
+                }
                 Personal = DataHelperServices.Instance.PersonalServiceData;
                 foreach (var userTerm in DataHelperServices.Instance.PersonalServiceData.UserTerms.OrderBy(o => o.TypeId))
                 {
@@ -279,7 +292,7 @@ namespace TELVETO.ViewModel
 
             _SaveCommand = new Command(async () =>
             {
-                if (IsNotBusy)
+                if (IsNotBusy && Personal != null)
                 {
                     IsBusy = true;
                     PersonalServiceModel personalDetail = new PersonalServiceModel();
@@ -351,22 +364,26 @@ namespace TELVETO.ViewModel
 
             _SetGender = new Command((object gender) =>
             {
-                Personal.Gender = gender as string;
+                if (Personal != null)
+                    Personal.Gender = gender as string;
             });
 
             _CheckSelection = new Command((object userTerm) =>
             {
                 var selectedtTerm = userTerm as UserTermModel;
+                if (selectedtTerm == null)
+                    return;
                 selectedtTerm.IsAccept = !selectedtTerm.IsAccept;
                 if (selectedtTerm.IsAccept)
                 {
+                    var acceptedOn = DataHelperServices.CurrentRemoteTime();
                     selectedtTerm.AcceptedOn = new DateTime(
-                        DataHelperServices.CurrentRemoteTime().Year, 
-                        DataHelperServices.CurrentRemoteTime().Month, 
-                        DataHelperServices.CurrentRemoteTime().Day, 
-                        DataHelperServices.CurrentRemoteTime().Hour,
-                        DataHelperServices.CurrentRemoteTime().Minute,
-                        DataHelperServices.CurrentRemoteTime().Second);
+                        acceptedOn.Year, 
+                        acceptedOn.Month, 
+                        acceptedOn.Day, 
+                        acceptedOn.Hour,
+                        acceptedOn.Minute,
+                        acceptedOn.Second);
                 }
 
             });

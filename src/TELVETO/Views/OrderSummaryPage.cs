@@ -206,6 +206,7 @@ namespace TELVETO
                 root = this
             }.LoadDataTemplate;
             productList.ItemTemplate = itemTemplate;
+            subDetailList = productList;
 
             summaryStack.Children.Add(productList);
 

@@ -52,6 +52,7 @@ namespace TELVETO
 				var addedLabel = new Label { Text = "In cart" };
 				addedLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(Product.AddedToCart));
 
+				addToCartButton.SetBinding(Button.CommandProperty, new Binding("BindingContext.AddToCart", source: this));
 				addToCartButton.SetBinding(Button.CommandParameterProperty, ".");
 
 				var quantityLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
@@ -61,6 +62,7 @@ namespace TELVETO
 				addedCountLabel.SetBinding(Label.TextProperty, nameof(Product.AddedCount));
 
 				var removeButton = new Button { Text = "-" };
+				removeButton.SetBinding(Button.CommandProperty, new Binding("BindingContext.RemoveFromCart", source: this));
 				removeButton.SetBinding(Button.CommandParameterProperty, ".");
 
 				quantityLayout.Children.Add(removeButton);

@@ -327,6 +327,8 @@ namespace TELVETO.ViewModel
             }
             switch (orderSummary?.OrderStatus)
             {
+                case null:
+                    break;
                 case 100://Placed
                 case 101://Confirmed
                 case 103://Preparation
@@ -422,10 +424,18 @@ namespace TELVETO.ViewModel
             resolutionAssists = new Command(async () =>
             {
                 IsBusy = true;
-                DataHelperServices.Instance.PaymentDetail = await DataHelperServices.GetKCOPaymentMethods();
-                await Application.Current.MainPage.Navigation.PopModalAsync();
-                IsBusy = false;
-                await Application.Current.MainPage.Navigation.PushModalAsync(new PaymentWindowView());
+                try
+                {
+                    DataHelperServices.Instance.PaymentDetail = await DataHelperServices.GetKCOPaymentMethods();
+                    await Application.Current.MainPage.Navigation.PopModalAsync();
+                    IsBusy = false;
+                    await Application.Current.MainPage.Navigation.PushModalAsync(new PaymentWindowView());
+                }
+                catch (Exception ex)
+                {
+                    IsBusy = false;
+                    await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "OK");
+                }
             });
         }
 

@@ -177,7 +177,7 @@ namespace TELVETO.ViewModel
                         }
                     }
 
-                    DataHelperServices.Instance.Basket.BasketCount += p.AddedCount;
+                    DataHelperServices.Instance.Basket.BasketCount += 1;
                     await Application.Current.MainPage.Navigation.PopModalAsync();
                 });
         }

@@ -100,7 +100,7 @@ namespace TELVETO.ViewModel
                     orderList.Add(newOrderedItem);
                 }
                 
-                OrderList.Add(orderList);
+                Device.BeginInvokeOnMainThread(() => OrderList.Add(orderList));
             }
 
             if (DataHelperServices.Instance.PreviousOrder != null)
@@ -108,6 +108,8 @@ namespace TELVETO.ViewModel
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     var prevOrderSummaryItem = OrderList.Where(w => w.DeviceOrderId == DataHelperServices.Instance.PreviousOrder.DeviceOrderId).FirstOrDefault();
+                    if (prevOrderSummaryItem == null)
+                        return;
                     prevOrderSummaryItem.IsMyOrder = true;
                     await Application.Current.MainPage.Navigation.PushModalAsync(new OrderSummaryPage(prevOrderSummaryItem));
                     DataHelperServices.Instance.PreviousOrder = null;

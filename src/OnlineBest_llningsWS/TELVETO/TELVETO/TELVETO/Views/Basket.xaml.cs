@@ -108,7 +108,7 @@ namespace TELVETO
                                 if (redirectUrls[i].StartsWith("autostarttoken="))
                                 {
                                     string autoStart = redirectUrls[i];
-                                    launchURL = string.Format("bankid://?autostarttoken={0}&redirect={1}", autoStart.Replace("autostarttoken=", ""), string.Format("{0}://?softlaunch", restaurantName));
+                                    launchURL = string.Format("bankid:///?autostarttoken={0}&redirect={1}", autoStart.Replace("autostarttoken=", ""), string.Format("{0}://?softlaunch", restaurantName));
                                     Console.WriteLine("\nStartsWith: bankid:///, URL : {0}, launchURL:{1}", e.Url, launchURL);
                                     Device.OpenUri(new Uri(launchURL));
                                     e.Cancel = true;

@@ -22,8 +22,9 @@ namespace TELVETO.Services
 {
     public static class ShoppingHelperServices
     {
-        private const int RsaKeySize = 512;
+        private const int RsaKeySize = 2048;
         private static string sign_algorithm = "SHA-256withRSA";
+        private static readonly Lazy<AsymmetricCipherKeyPair> sessionKeyPair = new Lazy<AsymmetricCipherKeyPair>(GetKeyPair);
 
         public static AvailabilityDiscription GetAvailabilityDiscription(ObservableCollection<Availability> availabilites)
         {
@@ -333,7 +334,7 @@ namespace TELVETO.Services
         {
             var result = string.Empty;
 
-            var keyPair = GetKeyPair();
+            var keyPair = sessionKeyPair.Value;
 
             if (isPrivateKey)
             {

@@ -33,7 +33,7 @@ namespace TELVETO.Services
                     var data = JsonConvert.SerializeObject(payload);
                     DependencyService.Get<ISaveAndLoad>().SaveText(filename, data);
                 }
-                else
+                else if (!DependencyService.Get<ISaveAndLoad>().FileExist(filename))
                 {
                 	var data = JsonConvert.SerializeObject(payload);
                 	DependencyService.Get<ISaveAndLoad>().SaveText(filename,data);

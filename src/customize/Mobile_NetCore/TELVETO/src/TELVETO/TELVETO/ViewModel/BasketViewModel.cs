@@ -727,7 +727,7 @@ namespace TELVETO.ViewModel
                         {
                             DataHelperServices.Instance.cart.Clear();
                         }
-                        ProcessPurchase(false);
+                        await ProcessPurchase(false);
 
                     }
                     else if (summaryModels?.OrderStatus == 103)
@@ -737,7 +737,7 @@ namespace TELVETO.ViewModel
                         {
                             DataHelperServices.Instance.cart.Clear();
                         }
-                        ProcessPurchase(false);
+                        await ProcessPurchase(false);
 
                         IsBusy = false;
                     }
@@ -748,7 +748,7 @@ namespace TELVETO.ViewModel
                         {
                             DataHelperServices.Instance.cart.Clear();
                         }
-                        ProcessPurchase(false);
+                        await ProcessPurchase(false);
 
                         IsBusy = false;
                     }
