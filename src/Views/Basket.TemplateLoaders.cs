@@ -8,7 +8,7 @@ namespace TELVETO
 {
     public partial class BasketPage : ContentPage
     {
-        private sealed partial class n
+        private sealed partial class NormalProductTemplateLoader
         {
             internal object[] parentValues;
             internal BasketPage root;
@@ -63,7 +63,7 @@ namespace TELVETO
                 itemsLayout.BackgroundColor = new Color(1, 1, 1, 1);
 
                 var itemsTemplate = new DataTemplate();
-                var itemLoader = new q();
+                var itemLoader = new SubProductTemplateLoader();
                 var itemParents = new object[parentValues.Length + 4];
                 Array.Copy(parentValues, 0, itemParents, 4, parentValues.Length);
                 itemParents[0] = itemsTemplate;
@@ -173,7 +173,7 @@ namespace TELVETO
             }
         }
 
-        private sealed partial class q
+        private sealed partial class SubProductTemplateLoader
         {
             internal object[] parentValues;
             internal BasketPage root;

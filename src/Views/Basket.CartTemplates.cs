@@ -9,13 +9,13 @@ namespace TELVETO
     {
         /// <summary>
         /// Joins the cart's templates to the XAML's CartItemTemplateSelector as the XAML build does
-        /// (then gives it to the cart list): a normal row from n (its add-on rows from q), a discounted row from LoadBasketItemTemplate.
+        /// (then gives it to the cart list): a normal row from NormalProductTemplateLoader (its add-on rows from SubProductTemplateLoader), a discounted row from LoadBasketItemTemplate.
         /// </summary>
         private void LoadCartTemplates()
         {
             var selector = (CartItemTemplateSelector)Resources["CartItemTemplateSelector"];
             var normalProduct = new DataTemplate();
-            ((IDataTemplate)normalProduct).LoadTemplate = new n
+            ((IDataTemplate)normalProduct).LoadTemplate = new NormalProductTemplateLoader
             {
                 parentValues = new object[] { normalProduct, selector, Resources, this },
                 root = this

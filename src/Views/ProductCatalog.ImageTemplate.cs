@@ -10,7 +10,7 @@ namespace TELVETO
 {
     public partial class ProductCatalog : ContentPage
     {
-        private sealed partial class ag
+        private sealed partial class ImageTemplateLoader
         {
             internal object[] parentValues;
             internal ProductCatalog root;
