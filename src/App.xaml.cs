@@ -35,10 +35,10 @@ namespace TELVETO
             DataHelperServices.Instance.PaymentGatewayHost = (string)App.Current.Resources["Klarna_HOST"];
             DataHelperServices.Instance.PaymentGatewayAPI_Key = (string)App.Current.Resources["Klarna_API_KEY"];
             Task.Run(async () => { await DataHelperServices.GetMyIpAddress(); });
-            string AppUserObject = StorageHelperServices.GetLocallyCached(AppUserFileName);
-            if (AppUserObject != string.Empty && AppUserObject.Length > 0)
+            string appUserJson = StorageHelperServices.GetLocallyCached(AppUserFileName);
+            if (appUserJson != string.Empty && appUserJson.Length > 0)
             {
-                AppUserData = JsonConvert.DeserializeObject<AppDataModel>(AppUserObject);
+                AppUserData = JsonConvert.DeserializeObject<AppDataModel>(appUserJson);
                 DataHelperServices.Instance.DeviceUUID = AppUserData.DeviceSerial;
                 DataHelperServices.Instance.UserId = AppUserData.UserId;
                 DataHelperServices.Instance.PaymentGatewayIdentity = AppUserData.KlarnaToken;
@@ -72,11 +72,9 @@ namespace TELVETO
         {
             OrderSummaryModel orderSummary = await DataHelperServices.LoadOrderDetailSummary(order_id);
 
-            OrderSummaryModel res = orderSummary;
-
             Device.BeginInvokeOnMainThread(() =>
             {
-                Application.Current.MainPage.Navigation.PushModalAsync(new OrderSummaryPage(res));
+                Application.Current.MainPage.Navigation.PushModalAsync(new OrderSummaryPage(orderSummary));
             });
         }
 

@@ -116,7 +116,9 @@ namespace TELVETO.Model
         public int MaxCount { get; set; }
 
         public int Time { get; set; }
-    } public class OperationHoursModel
+    }
+
+    public class OperationHoursModel
     {
         [JsonIgnore]
         public int LocationId { get; set; }

@@ -28,13 +28,11 @@ namespace TELVETO.Services
 
         public static AvailabilityDiscription GetAvailabilityDiscription(ObservableCollection<Availability> availabilites)
         {
-            DateTime cur_time;
             bool status= false;
-            cur_time = default(DateTime);
             string aval_description = "";
             List<AvailabilityDateTime> availabilityDateTimes = new List<AvailabilityDateTime>();
 
-            cur_time = DataHelperServices.CurrentRemoteTime();
+            DateTime cur_time = DataHelperServices.CurrentRemoteTime();
 
             foreach (Availability aval in availabilites)
             {
@@ -131,8 +129,7 @@ namespace TELVETO.Services
                         break;
                     case RuleType.Ruletwo:
                         {
-                            var eloug_plocs = new List<int>();
-                            eloug_plocs = activatedbasket.XValue.Split(',').Select(s => Convert.ToInt32(s)).ToList();
+                            var eligibleProductLocationIds = activatedbasket.XValue.Split(',').Select(s => Convert.ToInt32(s)).ToList();
                             double Reduction = Convert.ToDouble(activatedbasket.YValue);
                             foreach (CartItem item in DataHelperServices.Instance.cart)
                             {
@@ -142,7 +139,7 @@ namespace TELVETO.Services
                                     item.DiscountPercentage = 0;
                                 }
                             }
-                            if (eloug_plocs.Any(a => a == revisedCartItem.ProductLocationId) && !App.offerAppliedPL.Any(a => a == revisedCartItem.ProductLocationId))
+                            if (eligibleProductLocationIds.Any(a => a == revisedCartItem.ProductLocationId) && !App.offerAppliedPL.Any(a => a == revisedCartItem.ProductLocationId))
                             {
                                 revisedCartItem.Price = revisedCartItem.OriginalPrice - (revisedCartItem.OriginalPrice * (Reduction / 100));
                                 revisedCartItem.DiscountPercentage = Reduction;
@@ -157,8 +154,7 @@ namespace TELVETO.Services
                         break;
                     case RuleType.Rulethree:
                         {
-                            var eligibleProductsConfigured = new List<int>();
-                            eligibleProductsConfigured = activatedbasket.XValue.Split(',').Select(s => Convert.ToInt32(s)).ToList();
+                            var eligibleProductsConfigured = activatedbasket.XValue.Split(',').Select(s => Convert.ToInt32(s)).ToList();
                             var ProductCount = activatedbasket.YValue.Split(',').Select(s => Convert.ToInt32(s)).ToList();//0 .. Total Count 1..Paid Count
                             foreach (CartItem item in DataHelperServices.Instance.cart)
                             {
@@ -198,8 +194,8 @@ namespace TELVETO.Services
                     case RuleType.Rulefour:
                         {
                             long freeProductLocationId = 0;
-                            double minvalpur = Convert.ToDouble(activatedbasket.XValue);
-                            if (ActualCartValue(DataHelperServices.Instance.cart, cartItem) >= minvalpur)
+                            double minimumPurchaseValue = Convert.ToDouble(activatedbasket.XValue);
+                            if (ActualCartValue(DataHelperServices.Instance.cart, cartItem) >= minimumPurchaseValue)
                             {
                                 freeProductLocationId = Convert.ToInt64(activatedbasket.YValue);
 
@@ -236,8 +232,7 @@ namespace TELVETO.Services
                         break;
                     case RuleType.Rulethree:
                         {
-                            var eligibleProductsConfigured = new List<int>();
-                            eligibleProductsConfigured = activatedbasket.XValue.Split(',').Select(s => Convert.ToInt32(s)).ToList();//lo;ation Id's of items in special offer
+                            var eligibleProductsConfigured = activatedbasket.XValue.Split(',').Select(s => Convert.ToInt32(s)).ToList();//lo;ation Id's of items in special offer
                             if (eligibleProductsConfigured.Contains(itemFromCart.ProductLocationId))
                             {
                                 //Threshold checking
@@ -263,9 +258,9 @@ namespace TELVETO.Services
                     case RuleType.Rulefour:
                         {
                             long freeProductLocationId = 0;
-                            double minvalpur = Convert.ToDouble(activatedbasket.XValue);
+                            double minimumPurchaseValue = Convert.ToDouble(activatedbasket.XValue);
 
-                            if (ActualCartValue(DataHelperServices.Instance.cart, new CartItem()) < minvalpur)
+                            if (ActualCartValue(DataHelperServices.Instance.cart, new CartItem()) < minimumPurchaseValue)
                             {
                                 freeProductLocationId = Convert.ToInt64(activatedbasket.YValue);
 
@@ -288,13 +283,13 @@ namespace TELVETO.Services
             double total = 0.0;
             List<CartItem> cartItemsConsidered = new List<CartItem>(cartItems);
             cartItemsConsidered.Add(itemOnHand);
-            foreach (var items in cartItemsConsidered)
+            foreach (var item in cartItemsConsidered)
             {
-                foreach (var args in items)
+                foreach (var addOn in item)
                 {
-                    total += (args.Price * args.Quantity); //calculation for addons
+                    total += (addOn.Price * addOn.Quantity); //calculation for addons
                 }
-                total += (items.Price * items.Quantity);//precalulated price by quantity excluding addons
+                total += (item.Price * item.Quantity);//precalulated price by quantity excluding addons
             }
             total -= itemOnHand.Price;
             return Math.Round(total, 2);

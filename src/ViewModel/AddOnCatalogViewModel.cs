@@ -75,10 +75,10 @@ namespace TELVETO.ViewModel
             }
 
             this.accordianFunction = new Command(
-                id =>
+                item =>
                 {
-                    var id1 = id as ChildOfferGroup;
-                    if (id1.IsCollapsed)
+                    var group = item as ChildOfferGroup;
+                    if (group.IsCollapsed)
                     {
                         foreach (var offer in this.SideOrderCatalog)
                         {
@@ -87,17 +87,17 @@ namespace TELVETO.ViewModel
                         }
 
                         foreach (var childProduct in parentOffer.ChildOffers.Where(
-                            r => r.CategoryId == id1.CategoryId).FirstOrDefault())
+                            r => r.CategoryId == group.CategoryId).FirstOrDefault())
                         {
-                            id1.Add(childProduct);
+                            group.Add(childProduct);
                         }
 
-                        id1.IsCollapsed = false;
+                        group.IsCollapsed = false;
                     }
                     else
                     {
-                        id1.Clear();
-                        id1.IsCollapsed = true;
+                        group.Clear();
+                        group.IsCollapsed = true;
                     }
                 });
 
@@ -118,9 +118,9 @@ namespace TELVETO.ViewModel
                 });
 
             this.checkOutItem = new Command(
-                async cartItems =>
+                async product =>
                 {
-                    var p = cartItems as Product;
+                    var p = product as Product;
                     parentOffer.AddedCount++;
                     parentOffer.AddedToCart = true;
                     var cost = Convert.ToDouble(p.OfferedPrice);

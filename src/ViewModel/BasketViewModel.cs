@@ -201,7 +201,7 @@ namespace TELVETO.ViewModel
         string targetURL, serviceDisplayName, basketNote;
         ObservableCollection<CartItem> cartList = new ObservableCollection<CartItem>();
         public Xamarin.Forms.WebView custWebView;
-        private OrderSummaryModel summaryModels;
+        private OrderSummaryModel orderSummary;
         #endregion
         public BasketViewModel()
         {
@@ -215,16 +215,16 @@ namespace TELVETO.ViewModel
             BasketData.ActivatedSpecialBasket = DataHelperServices.Instance.ActivatedSpecialBasket;
             IsDealAvailable = DataHelperServices.Instance.ActivatedSpecialBasket != null && DataHelperServices.Instance.ActivatedSpecialBasket.Id > 0;
             CartList = DataHelperServices.Instance.cart;
-            BasketData.ServiceCharge = (decimal?)DataHelperServices.Instance.SelectedService.Configuration.ServiceCharge;
+            BasketData.ServiceCharge = DataHelperServices.Instance.SelectedService.Configuration.ServiceCharge;
             BasketData.TipPercentage = DataHelperServices.Instance.Basket.TipPercentage;
             IsCartEmpty = DataHelperServices.Instance.cart.Any();
             BasketData.BasketTotal = UpdateCartTotal();
             BasketData.TIPValue = Convert.ToDecimal(Math.Round((BasketData.BasketTotal * BasketData.TipPercentage) / 100.00));
             BasketData.OrderTotalCents = Convert.ToDecimal(BasketData.BasketTotal) + BasketData.TIPValue + Convert.ToDecimal(BasketData.ServiceCharge);
-            BasketData.IsTakeAway = DataHelperServices.Instance.SelectedService.ServiceTypeId == 2;
+            BasketData.IsTakeAway = DataHelperServices.Instance.SelectedService.ServiceTypeId == (int)OrderingStoreServices.ServiceType.WaiterService;
             ServiceDisplayName = DataHelperServices.Instance.SelectedService.DisplayName;
 
-            if (DataHelperServices.Instance.SelectedService.ServiceTypeId == 2 || DataHelperServices.Instance.SelectedService.ServiceTypeId == 3)
+            if (DataHelperServices.Instance.SelectedService.ServiceTypeId == (int)OrderingStoreServices.ServiceType.WaiterService || DataHelperServices.Instance.SelectedService.ServiceTypeId == (int)OrderingStoreServices.ServiceType.NormalService)
             {
                 BasketData.PickUpTime = string.Format("{0}:{1} , {2}", DataHelperServices.Instance.SelectedService.DeliveryTime.Hour.ToString("D2"), DataHelperServices.Instance.SelectedService.DeliveryTime.Minute.ToString("D2"), DataHelperServices.Instance.SelectedService.DeliveryTime.ToString("dd/MM"));
             }
@@ -493,7 +493,7 @@ namespace TELVETO.ViewModel
                     DisplayPaymentPane = false;
 
 
-                    summaryModels = await DataHelperServices.ClosePayment(summaryModels.PaymentReference);
+                    orderSummary = await DataHelperServices.ClosePayment(orderSummary.PaymentReference);
 
                     if (DataHelperServices.Instance.cart.Count > 0)
                     {
@@ -507,7 +507,7 @@ namespace TELVETO.ViewModel
                             await Application.Current.MainPage.Navigation.PopModalAsync(false);
                         }
 
-                        if (summaryModels != null && (summaryModels.OrderStatus == 103 || summaryModels.OrderStatus == 101 || summaryModels.OrderStatus == 100))
+                        if (orderSummary != null && (orderSummary.OrderStatus == 103 || orderSummary.OrderStatus == 101 || orderSummary.OrderStatus == 100))
                         {
 
                             if (App.AppUserData.GDPRDeclineCount < 2)
@@ -515,7 +515,7 @@ namespace TELVETO.ViewModel
                                 await Application.Current.MainPage.Navigation.PushModalAsync(new PersonalService(), false);//privacy
                             }
                         }
-                        await Application.Current.MainPage.Navigation.PushModalAsync(new OrderSummaryPage(summaryModels));
+                        await Application.Current.MainPage.Navigation.PushModalAsync(new OrderSummaryPage(orderSummary));
 
                     });
 
@@ -556,9 +556,9 @@ namespace TELVETO.ViewModel
 
                         string displayMessage = string.Empty;
 
-                        PreparationTimeRuleSet prepTime2 = DataHelperServices.Instance.SelectedService.Configuration.OperationHours.PreparationPlan?.OrderBy(o => o.MaxCount).FirstOrDefault(r => (r.MaxCount >= itemsCount));
+                        PreparationTimeRuleSet prepTimeRule = DataHelperServices.Instance.SelectedService.Configuration.OperationHours.PreparationPlan?.OrderBy(o => o.MaxCount).FirstOrDefault(r => (r.MaxCount >= itemsCount));
 
-                        if (prepTime2 is null)
+                        if (prepTimeRule is null)
                         {
                             await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("", Localization.AppResources.Text_basket_largeorder
                                 , "OK");
@@ -568,24 +568,24 @@ namespace TELVETO.ViewModel
 
                         DateTime dateTime = new DateTime();
 
-                        if (prepTime2 != null)
+                        if (prepTimeRule != null)
                         {
                             DateTime dt = DataHelperServices.Instance.SelectedService.DeliveryTime;
-                            DateTime newDeliveryTime = dt.Subtract(new TimeSpan(0, Convert.ToInt32(prepTime2.Time), 0));
+                            DateTime newDeliveryTime = dt.Subtract(new TimeSpan(0, Convert.ToInt32(prepTimeRule.Time), 0));
 
                             TimeSpan sysTime = new TimeSpan(DataHelperServices.CurrentRemoteTime().TimeOfDay.Hours, DataHelperServices.CurrentRemoteTime().TimeOfDay.Minutes, 0);
 
                             if (newDeliveryTime.TimeOfDay < DataHelperServices.Instance.SelectedService.StartOn)
                             {
-                                var sysNextday = DataHelperServices.Instance.SelectedService.StartOn.Add(new TimeSpan(0, Convert.ToInt32(prepTime2.Time), 0));
-                                dateTime = new DateTime(DataHelperServices.Instance.SelectedService.DeliveryTime.Year, DataHelperServices.Instance.SelectedService.DeliveryTime.Month, DataHelperServices.Instance.SelectedService.DeliveryTime.Day, sysNextday.Hours, sysNextday.Minutes, 0);
+                                var readyTime = DataHelperServices.Instance.SelectedService.StartOn.Add(new TimeSpan(0, Convert.ToInt32(prepTimeRule.Time), 0));
+                                dateTime = new DateTime(DataHelperServices.Instance.SelectedService.DeliveryTime.Year, DataHelperServices.Instance.SelectedService.DeliveryTime.Month, DataHelperServices.Instance.SelectedService.DeliveryTime.Day, readyTime.Hours, readyTime.Minutes, 0);
 
                                 displayMessage = string.Format(Localization.AppResources.Text_basket_timechange, dateTime.ToString("HH:mm"), DataHelperServices.Instance.SelectedService.DeliveryTime.ToString("HH:mm"));
                             }
                             else if (newDeliveryTime.TimeOfDay < sysTime && DataHelperServices.Instance.SelectedService.DeliveryTime.Day == TELVETO.Services.DataHelperServices.CurrentRemoteTime().Day)
                             {
-                                var sysNextday = sysTime.Add(new TimeSpan(0, Convert.ToInt32(prepTime2.Time), 0));
-                                dateTime = new DateTime(DataHelperServices.Instance.SelectedService.DeliveryTime.Year, DataHelperServices.Instance.SelectedService.DeliveryTime.Month, DataHelperServices.Instance.SelectedService.DeliveryTime.Day, sysNextday.Hours, sysNextday.Minutes, 0);
+                                var readyTime = sysTime.Add(new TimeSpan(0, Convert.ToInt32(prepTimeRule.Time), 0));
+                                dateTime = new DateTime(DataHelperServices.Instance.SelectedService.DeliveryTime.Year, DataHelperServices.Instance.SelectedService.DeliveryTime.Month, DataHelperServices.Instance.SelectedService.DeliveryTime.Day, readyTime.Hours, readyTime.Minutes, 0);
                                 displayMessage = string.Format(Localization.AppResources.Text_basket_timechange, dateTime.ToString("HH:mm"), DataHelperServices.Instance.SelectedService.DeliveryTime.ToString("HH:mm"));
                             }
 
@@ -595,22 +595,22 @@ namespace TELVETO.ViewModel
 
                                 if (sysTime < DataHelperServices.Instance.SelectedService.StartOn)
                                 {
-                                    var sysNextday = DataHelperServices.Instance.SelectedService.StartOn.Add(new TimeSpan(0, Convert.ToInt32(prepTime2.Time), 0));
-                                    dateTime = new DateTime(DataHelperServices.Instance.SelectedService.DeliveryTime.Year, DataHelperServices.Instance.SelectedService.DeliveryTime.Month, DataHelperServices.Instance.SelectedService.DeliveryTime.Day, sysNextday.Hours, sysNextday.Minutes, 0);
+                                    var readyTime = DataHelperServices.Instance.SelectedService.StartOn.Add(new TimeSpan(0, Convert.ToInt32(prepTimeRule.Time), 0));
+                                    dateTime = new DateTime(DataHelperServices.Instance.SelectedService.DeliveryTime.Year, DataHelperServices.Instance.SelectedService.DeliveryTime.Month, DataHelperServices.Instance.SelectedService.DeliveryTime.Day, readyTime.Hours, readyTime.Minutes, 0);
 
                                 }
                                 else
                                 {
-                                    var sysNextday = sysTime.Add(new TimeSpan(0, Convert.ToInt32(prepTime2.Time), 0));
-                                    dateTime = new DateTime(DataHelperServices.Instance.SelectedService.DeliveryTime.Year, DataHelperServices.Instance.SelectedService.DeliveryTime.Month, DataHelperServices.Instance.SelectedService.DeliveryTime.Day, sysNextday.Hours, sysNextday.Minutes, 0);
+                                    var readyTime = sysTime.Add(new TimeSpan(0, Convert.ToInt32(prepTimeRule.Time), 0));
+                                    dateTime = new DateTime(DataHelperServices.Instance.SelectedService.DeliveryTime.Year, DataHelperServices.Instance.SelectedService.DeliveryTime.Month, DataHelperServices.Instance.SelectedService.DeliveryTime.Day, readyTime.Hours, readyTime.Minutes, 0);
                                 }
 
                                 displayMessage = string.Format(Localization.AppResources.Text_basket_timechange, dateTime.ToString("HH:mm"), DataHelperServices.Instance.SelectedService.DeliveryTime.ToString("HH:mm"));
                             }
                             if (newDeliveryTime.TimeOfDay > sysTime && newDeliveryTime.TimeOfDay < DataHelperServices.Instance.SelectedService.StartOn)
                             {
-                                var sysNextday = DataHelperServices.Instance.SelectedService.StartOn.Add(new TimeSpan(0, Convert.ToInt32(prepTime2.Time), 0));
-                                dateTime = new DateTime(DataHelperServices.Instance.SelectedService.DeliveryTime.Year, DataHelperServices.Instance.SelectedService.DeliveryTime.Month, DataHelperServices.Instance.SelectedService.DeliveryTime.Day, sysNextday.Hours, sysNextday.Minutes, 0);
+                                var readyTime = DataHelperServices.Instance.SelectedService.StartOn.Add(new TimeSpan(0, Convert.ToInt32(prepTimeRule.Time), 0));
+                                dateTime = new DateTime(DataHelperServices.Instance.SelectedService.DeliveryTime.Year, DataHelperServices.Instance.SelectedService.DeliveryTime.Month, DataHelperServices.Instance.SelectedService.DeliveryTime.Day, readyTime.Hours, readyTime.Minutes, 0);
                                 displayMessage = string.Format(Localization.AppResources.Text_basket_timechange, dateTime.ToString("HH:mm"), DataHelperServices.Instance.SelectedService.DeliveryTime.ToString("HH:mm"));
                             }
                         }
@@ -633,7 +633,7 @@ namespace TELVETO.ViewModel
 
                     switch (DataHelperServices.Instance.SelectedService.ServiceTypeId)
                     {
-                        case 1:
+                        case (int)OrderingStoreServices.ServiceType.PickUp:
 
 
                             {
@@ -652,8 +652,8 @@ namespace TELVETO.ViewModel
                                 }
                             }
                             break;
-                        case 2:
-                        case 3:
+                        case (int)OrderingStoreServices.ServiceType.WaiterService:
+                        case (int)OrderingStoreServices.ServiceType.NormalService:
                             {
 
                                 var service = DataHelperServices.Instance.SelectedService;
@@ -702,25 +702,24 @@ namespace TELVETO.ViewModel
                                 await DataHelperServices.RegisterUser();
                             }
 
-                            OrderSummaryModel orderSummaryModel = await DataHelperServices.PostBasket();
-                            summaryModels = orderSummaryModel;
+                            orderSummary = await DataHelperServices.PostBasket();
                             IsBusy = false;
                         }
                     }
 
-                    if (summaryModels?.OrderId == 0)
+                    if (orderSummary?.OrderId == 0)
                     {
                         return;
                     }
 
-                    if (summaryModels?.PaymentStatus == 1 && !string.IsNullOrWhiteSpace(summaryModels?.AuthenticationUrl))
+                    if (orderSummary?.PaymentStatus == 1 && !string.IsNullOrWhiteSpace(orderSummary?.AuthenticationUrl))
                     {
                         IsBusy = true;
                         DisplayPaymentPane = true;
-                        WebViewSource = summaryModels?.AuthenticationUrl;
+                        WebViewSource = orderSummary?.AuthenticationUrl;
                         IsBusy = false;
                     }
-                    else if (summaryModels?.PaymentStatus == 2 || summaryModels?.PaymentStatus == 3)
+                    else if (orderSummary?.PaymentStatus == 2 || orderSummary?.PaymentStatus == 3)
                     {
                         IsBusy = true;
                         if (DataHelperServices.Instance.cart.Count > 0)
@@ -730,7 +729,7 @@ namespace TELVETO.ViewModel
                         await ProcessPurchase(false);
 
                     }
-                    else if (summaryModels?.OrderStatus == 103)
+                    else if (orderSummary?.OrderStatus == 103)
                     {
                         IsBusy = true;
                         if (DataHelperServices.Instance.cart.Count > 0)
@@ -766,9 +765,7 @@ namespace TELVETO.ViewModel
         {
             if (DataHelperServices.Instance.SelectedService.StartOn > sysTime || DataHelperServices.Instance.SelectedService.EndOn < sysTime)
             {
-                var msg = string.Format(Localization.AppResources.Text_ServiceTimeExceed);
-
-                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("", msg, Localization.AppResources.Text_address_messageok);
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("", Localization.AppResources.Text_ServiceTimeExceed, Localization.AppResources.Text_address_messageok);
 
                 if (Application.Current.MainPage.Navigation.ModalStack.Count > 0)
                 {
@@ -793,15 +790,15 @@ namespace TELVETO.ViewModel
                 await Application.Current.MainPage.Navigation.PopModalAsync();
             }
 
-            if (summaryModels != null && (summaryModels.OrderStatus == 103 || summaryModels.OrderStatus == 101 || summaryModels.OrderStatus == 100))
+            if (orderSummary != null && (orderSummary.OrderStatus == 103 || orderSummary.OrderStatus == 101 || orderSummary.OrderStatus == 100))
             {
                 if (App.AppUserData.GDPRDeclineCount < 2)
                 {
                     await Application.Current.MainPage.Navigation.PushModalAsync(new PersonalService(), false);//privacy
                 }
             }
-            await Application.Current.MainPage.Navigation.PushModalAsync(new OrderSummaryPage(summaryModels));
-            summaryModels = null;
+            await Application.Current.MainPage.Navigation.PushModalAsync(new OrderSummaryPage(orderSummary));
+            orderSummary = null;
             DataHelperServices.Instance.PreviousOrder = null;
             App.AppUserData.PreviousOrder = DataHelperServices.Instance.PreviousOrder;
             StorageHelperServices.SetLocallyCached(App.AppUserData, TELVETO.Services.DataHelperServices.Instance.AppUserFileName, true);

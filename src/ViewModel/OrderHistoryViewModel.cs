@@ -37,38 +37,38 @@ namespace TELVETO.ViewModel
             IsBusy = false;
             foreach (OrderSummary ord in loadOrderList)
             {
-                OrderSummaryModel orderList = new OrderSummaryModel();
-                orderList.DominoOrderNr = ord.DominoOrderNr;
-                orderList.OrderValue = ord.OrderValue;
-                orderList.TipValue = ord.TipValue;
-                orderList.TotalValue = ord.TotalValue;
-                orderList.OrderId = ord.OrderId;
-                orderList.OrderType = ord.OrderType;
-                orderList.PartnerLocation = ord.PartnerLocation;
-                orderList.OrderStatus = ord.OrderStatus;
-                orderList.PaymentStatus = ord.PaymentStatus;
-                orderList.DeliveryDateTime = ord.DeliveryTime;
-                orderList.ServiceCharge = ord.ServiceCharge.ToString();
-                orderList.OrderCompleted = (ord.PaymentStatus == 2 || ord.OrderStatus == 103
+                OrderSummaryModel orderSummary = new OrderSummaryModel();
+                orderSummary.DominoOrderNr = ord.DominoOrderNr;
+                orderSummary.OrderValue = ord.OrderValue;
+                orderSummary.TipValue = ord.TipValue;
+                orderSummary.TotalValue = ord.TotalValue;
+                orderSummary.OrderId = ord.OrderId;
+                orderSummary.OrderType = ord.OrderType;
+                orderSummary.PartnerLocation = ord.PartnerLocation;
+                orderSummary.OrderStatus = ord.OrderStatus;
+                orderSummary.PaymentStatus = ord.PaymentStatus;
+                orderSummary.DeliveryDateTime = ord.DeliveryTime;
+                orderSummary.ServiceCharge = ord.ServiceCharge.ToString();
+                orderSummary.OrderCompleted = (ord.PaymentStatus == 2 || ord.OrderStatus == 103
                                             || ord.OrderStatus == 101 || ord.OrderStatus == 105
-                                            || ord.OrderStatus == 104 || ord.OrderStatus == 100 ? true : false);
-                orderList.FailedProductsMessage = ord.FailedProductsMessage;
-                orderList.PartnerLocationId = ord.PartnerLocationId;
-                orderList.ServiceTypeId = ord.ServiceTypeId;
-                orderList.DeviceOrderId = ord.DeviceOrderId;
+                                            || ord.OrderStatus == 104 || ord.OrderStatus == 100);
+                orderSummary.FailedProductsMessage = ord.FailedProductsMessage;
+                orderSummary.PartnerLocationId = ord.PartnerLocationId;
+                orderSummary.ServiceTypeId = ord.ServiceTypeId;
+                orderSummary.DeviceOrderId = ord.DeviceOrderId;
 
                 if (ord.TableNr != null)
                 {
-                    orderList.TableNr = ord.TableNr.ToString();
+                    orderSummary.TableNr = ord.TableNr.ToString();
                 }
                 if (ord.OrderedDateTime != null)
                 {
-                    orderList.OrderedDateTime = ord.OrderedDateTime.Value;
-                    orderList.LocationNameDateTime = $"{ord.PartnerLocation} / {ord.OrderedDateTime.Value.ToString("yyyy-MM-dd")} / {ord.OrderedDateTime.Value.ToString("HH:mm")} ";
+                    orderSummary.OrderedDateTime = ord.OrderedDateTime.Value;
+                    orderSummary.LocationNameDateTime = $"{ord.PartnerLocation} / {ord.OrderedDateTime.Value.ToString("yyyy-MM-dd")} / {ord.OrderedDateTime.Value.ToString("HH:mm")} ";
                 }
                 var firstProductName = ord.Products.Where(w => (w.SelectedParentId == null)).FirstOrDefault().Name;
                 var productCount = ord.Products.Where(w => (w.SelectedParentId == null)).Count();
-                orderList.FirstProduct = (productCount <= 1) ? firstProductName : firstProductName + String.Format(AppResources.MoreProductName, productCount - 1);
+                orderSummary.FirstProduct = (productCount <= 1) ? firstProductName : firstProductName + String.Format(AppResources.MoreProductName, productCount - 1);
                 var orderedMainProducts = ord.Products.Where(p => (p.SelectedParentId == null));
                 foreach (var orderedItem in orderedMainProducts)
                 {
@@ -97,10 +97,10 @@ namespace TELVETO.ViewModel
                         newOrderedItem.Add(child);
                     }
 
-                    orderList.Add(newOrderedItem);
+                    orderSummary.Add(newOrderedItem);
                 }
                 
-                Device.BeginInvokeOnMainThread(() => OrderList.Add(orderList));
+                Device.BeginInvokeOnMainThread(() => OrderList.Add(orderSummary));
             }
 
             if (DataHelperServices.Instance.PreviousOrder != null)

@@ -281,9 +281,9 @@ namespace TELVETO.ViewModel
                     }
 
                 }
-                DisplayDOB = App.AppUserData.BirthDay ?? null;
-                DisplayND = App.AppUserData.NameDay ?? null;
-                DisplayWD = App.AppUserData.WeddingDay ?? null;
+                DisplayDOB = App.AppUserData.BirthDay;
+                DisplayND = App.AppUserData.NameDay;
+                DisplayWD = App.AppUserData.WeddingDay;
                 Personal.Gender = DataHelperServices.GetGender(App.AppUserData.Gender);
                 IsBusy = false;
             });
@@ -342,7 +342,6 @@ namespace TELVETO.ViewModel
                     App.AppUserData.GDPRDeclineCount = 2;
                     if (App.AppUserData != null)
                     {
-                        var serializedSessionData = JsonConvert.SerializeObject(App.AppUserData);
                         StorageHelperServices.SetLocallyCached(App.AppUserData,
                                            DataHelperServices.Instance.AppUserFileName, true);
                     }

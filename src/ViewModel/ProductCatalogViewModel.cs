@@ -100,7 +100,7 @@ namespace TELVETO.ViewModel
                        {
                            var currentProduct = cartDetails.Where(r => r.ProductLocationId == product.PLId);
                            product.AddedCount = currentProduct != null ? currentProduct.Sum(ct => ct.Quantity) : 0;
-                           product.AddedToCart = product.AddedCount > 0 ? true : false;
+                           product.AddedToCart = product.AddedCount > 0;
                        }
                    }
                    
@@ -131,12 +131,12 @@ namespace TELVETO.ViewModel
             });
          
 
-            accordianFunction = new Command((id) =>
+            accordianFunction = new Command((subCategory) =>
             {
                 //Close the Subcategories that is open.
                 var cartDetails = DataHelperServices.Instance.cart.ToList();
 
-                var selectedSubCategory = id as Subcategory;
+                var selectedSubCategory = subCategory as Subcategory;
 
                 //Perform Accordian Operation here
                 var activeExpander = DisplayedCatalog.Where(item => item.SubCategoryId == selectedSubCategory.SubCategoryId).FirstOrDefault();
@@ -191,7 +191,7 @@ namespace TELVETO.ViewModel
                     }      
 
                     var currentTimeofDayForLocation = DataHelperServices.CurrentRemoteTime().TimeOfDay;
-                    bool isCurrentLocationClosed = DataHelperServices.Instance.SelectedService.ServiceTypeId == 1 ? (DataHelperServices.Instance.SelectedService.StartOn <= currentTimeofDayForLocation) && (DataHelperServices.Instance.SelectedService.EndOn >= currentTimeofDayForLocation) ? false : true : false;
+                    bool isCurrentLocationClosed = DataHelperServices.Instance.SelectedService.ServiceTypeId == (int)OrderingStoreServices.ServiceType.PickUp ? (DataHelperServices.Instance.SelectedService.StartOn <= currentTimeofDayForLocation) && (DataHelperServices.Instance.SelectedService.EndOn >= currentTimeofDayForLocation) ? false : true : false;
                     DTO.Response.Product[] products = subCategories.Where(s => s.SubCategoryId == groupHeader.SubCategoryId).FirstOrDefault().Products;
 
                     for (int i = 0; i < products.Length; i++)
@@ -236,7 +236,7 @@ namespace TELVETO.ViewModel
                         {
                             var currentProduct = cartDetails.Where(c => c.ProductLocationId == item.PLId).ToList();
                             prod.AddedCount = currentProduct != null ? currentProduct.Sum(ct => ct.Quantity) : 0;
-                            prod.AddedToCart = prod.AddedCount > 0 ? true : false;
+                            prod.AddedToCart = prod.AddedCount > 0;
                         }
 
                         if (item.CProds != null)
@@ -333,7 +333,7 @@ namespace TELVETO.ViewModel
             ObservableCollection<Subcategory> dispalyedCatalog;
 
           
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 foreach (var activeSubCategory in DisplayedCatalog)
                 {
@@ -394,7 +394,7 @@ namespace TELVETO.ViewModel
                 int compareValidThru = TimeSpan.Compare(currentTime.TimeOfDay, validthru.TimeOfDay);
                 switch (availability?.AvailabilityType)
                 {
-                    case 1:
+                    case (int)DiscountServices.DiscountSchedule.Daily:
                         //Daily
                         if ((compareValidFrom == 1 && compareValidThru == -1) || compareValidFrom == 0 || compareValidThru == 0)
                         {
@@ -403,9 +403,9 @@ namespace TELVETO.ViewModel
                         }
                         break;
 
-                    case 2:  //Weekly
-                        var daysOnCurreavailability = currentTime.DayOfWeek.ToString().ToLowerInvariant();
-                        if (availability.AvailabileOn.Split(',').Select(s => s.Trim().ToLowerInvariant()).ToArray().Contains(daysOnCurreavailability))
+                    case (int)DiscountServices.DiscountSchedule.Weekly:  //Weekly
+                        var today = currentTime.DayOfWeek.ToString().ToLowerInvariant();
+                        if (availability.AvailabileOn.Split(',').Select(s => s.Trim().ToLowerInvariant()).ToArray().Contains(today))
                         {
                             checkDay = true;
                         }
@@ -455,7 +455,7 @@ namespace TELVETO.ViewModel
             {
                 switch (availability?.AvailabilityType)
                 {
-                    case 1:
+                    case (int)DiscountServices.DiscountSchedule.Daily:
                         //Daily
                         var validfrom = DateTime.ParseExact(availability.ValidFrom, "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
                         var validthru = DateTime.ParseExact(availability.ValidTo, "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
@@ -464,7 +464,7 @@ namespace TELVETO.ViewModel
                         bannerExist = true;
                         break;
 
-                    case 2: //Weekly
+                    case (int)DiscountServices.DiscountSchedule.Weekly: //Weekly
                         var availableon = availability.AvailabileOn.Split(',');
 
                         availableon = availableon.Select(s => s.Trim().ToLowerInvariant()).ToArray();
@@ -474,8 +474,8 @@ namespace TELVETO.ViewModel
                         if (bannerExist == false)
                         {
                             bannerText = String.Format(AppResources.Text_productcatalog_categorybanner_weekly, availableon?.First().ToUpperInvariant().Substring(0, 3), availableon?.Last().ToUpperInvariant().Substring(0, 3), validfrom2.ToString("HH:mm"), validthru2.ToString("HH:mm"));
-                            var daysOnCurreavailability = currentTime.DayOfWeek.ToString().ToLowerInvariant();
-                            if (availableon.Contains(daysOnCurreavailability) && bannerExist == false)
+                            var today = currentTime.DayOfWeek.ToString().ToLowerInvariant();
+                            if (availableon.Contains(today) && bannerExist == false)
                             {
                                 bannerText = String.Format(AppResources.Text_productcatalog_categorybanner_today, validfrom2.ToString("HH:mm"), validthru2.ToString("HH:mm"));
                                 bannerExist = true;
@@ -524,7 +524,7 @@ namespace TELVETO.ViewModel
                 ProductLocationId = product.PLId,
                 ProductId = product.PId,
                 Name = product.Name,
-                IsReadilyAvailable = product.IsReadilyAvailable == true ? false : true,
+                IsReadilyAvailable = !product.IsReadilyAvailable,
                 Quantity = 1,
                 PAId = product.PAId,
                 PPId = product.PPId,
@@ -587,8 +587,8 @@ namespace TELVETO.ViewModel
                             var validfrom = DateTime.ParseExact(availability.VF, "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
                             var validthru = DateTime.ParseExact(availability.VT, "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
 
-                            var daysOnCurreavailability = currentTime.DayOfWeek.ToString().ToLowerInvariant();
-                            if (availableon.Contains(daysOnCurreavailability) && hasDiscount == false)
+                            var today = currentTime.DayOfWeek.ToString().ToLowerInvariant();
+                            if (availableon.Contains(today) && hasDiscount == false)
                             {
                                 int compareValidFrom = TimeSpan.Compare(currentTime.TimeOfDay, validfrom.TimeOfDay);
                                 int compareValidThru = TimeSpan.Compare(currentTime.TimeOfDay, validthru.TimeOfDay);
@@ -651,8 +651,7 @@ namespace TELVETO.ViewModel
                 DataHelperServices.Instance.cart.Add(BuildCartItem(selectedProduct));
             }
             MessagingCenter.Send(this, "AnimateCart");
-            var count = GetCartItemsCount();
-            BasketCount = count.ToString();
+            BasketCount = GetCartItemsCount().ToString();
 
         }
 
@@ -680,8 +679,7 @@ namespace TELVETO.ViewModel
                         ShoppingHelperServices.ValidateSpecialBasket(itemToRemove, DataHelperServices.Instance.ActivatedSpecialBasket);
                     }
                 }
-                var count = GetCartItemsCount();
-                BasketCount = count.ToString();
+                BasketCount = GetCartItemsCount().ToString();
                 IsBusy = false;
             }
         }

@@ -67,8 +67,7 @@ namespace TELVETO.ViewModel
 
             if (SelectedService.DeliveryTime == DateTime.MinValue)
             {
-                var futureTime = DataHelperServices.CurrentRemoteTime();
-                futureTime = futureTime.AddMinutes(SelectedService.PreparationTime);
+                var futureTime = DataHelperServices.CurrentRemoteTime().AddMinutes(SelectedService.PreparationTime);
 
                 SelectedService.DeliveryTimeSpan = futureTime.TimeOfDay < SelectedService.StartOn ? SelectedService.StartOn.Add(new TimeSpan(0, SelectedService.PreparationTime, 0)) :
                 (DataHelperServices.CurrentRemoteTime().AddMinutes(SelectedService.PreparationTime)).TimeOfDay;
@@ -105,8 +104,8 @@ namespace TELVETO.ViewModel
 
                     DataHelperServices.Instance.SelectedService = s;
 
-                    var rnCurrentTime = DataHelperServices.CurrentRemoteTime();
-                    var minimumDeliveryDateTime = new DateTime(rnCurrentTime.Year, rnCurrentTime.Month, rnCurrentTime.Day, rnCurrentTime.Hour, rnCurrentTime.Minute, 0).AddMinutes(DataHelperServices.Instance.SelectedService.PreparationTime);
+                    var currentTime = DataHelperServices.CurrentRemoteTime();
+                    var minimumDeliveryDateTime = new DateTime(currentTime.Year, currentTime.Month, currentTime.Day, currentTime.Hour, currentTime.Minute, 0).AddMinutes(DataHelperServices.Instance.SelectedService.PreparationTime);
 
                     bool timingValidityFailed = s.DeliveryTime.TimeOfDay < s.StartOn || s.DeliveryTime.TimeOfDay > s.EndOn;
                     bool startTimingValidityFailed = s.DeliveryTime.TimeOfDay < minimumStartTime.TimeOfDay;
@@ -121,7 +120,7 @@ namespace TELVETO.ViewModel
                     else
                     {
                         //update next page
-                        if (s.ServiceTypeId == 3)
+                        if (s.ServiceTypeId == (int)OrderingStoreServices.ServiceType.NormalService)
                         {
                             Application.Current.MainPage.Navigation.PushAsync(new ProductCatalog());
                         }

@@ -89,8 +89,8 @@ namespace TELVETO.ViewModel
                     var deliveryTime = IsToday ? DataHelperServices.CurrentRemoteTime() : DataHelperServices.CurrentRemoteTime().AddDays(1);
                     DataHelperServices.Instance.SelectedService.DeliveryTime = new DateTime(deliveryTime.Year, deliveryTime.Month, deliveryTime.Day, s.DeliveryTimeSpan.Hours, s.DeliveryTimeSpan.Minutes, 0);
 
-                    var rnCurrentTime = DataHelperServices.CurrentRemoteTime();
-                    var minimumDeliveryDateTime = new DateTime(rnCurrentTime.Year, rnCurrentTime.Month, rnCurrentTime.Day, rnCurrentTime.Hour, rnCurrentTime.Minute, 0).AddMinutes(DataHelperServices.Instance.SelectedService.PreparationTime);
+                    var currentTime = DataHelperServices.CurrentRemoteTime();
+                    var minimumDeliveryDateTime = new DateTime(currentTime.Year, currentTime.Month, currentTime.Day, currentTime.Hour, currentTime.Minute, 0).AddMinutes(DataHelperServices.Instance.SelectedService.PreparationTime);
                     var minimumSelectionDateTime = new DateTime(s.DeliveryTime.Year, s.DeliveryTime.Month, s.DeliveryTime.Day, s.StartOn.Hours, s.StartOn.Minutes, 0).AddMinutes(s.PreparationTime);
 
                     bool timingValidityFailed = s.DeliveryTime.TimeOfDay < s.StartOn || s.DeliveryTime.TimeOfDay > s.EndOn;
@@ -105,7 +105,7 @@ namespace TELVETO.ViewModel
                     }
                     else
                     {
-                        if(s.ServiceTypeId == 2)
+                        if(s.ServiceTypeId == (int)OrderingStoreServices.ServiceType.WaiterService)
                         {
                             await Application.Current.MainPage.Navigation.PushAsync(new ProductCatalog());
                         }
@@ -118,8 +118,7 @@ namespace TELVETO.ViewModel
 
             this.daySelection = new Command((dayVal) =>
             {
-                var selectedVal = dayVal;
-                this.IsToday = Convert.ToInt32(selectedVal) == 1 ? true : false;
+                this.IsToday = Convert.ToInt32(dayVal) == 1;
             });
         }
     }

@@ -13,7 +13,7 @@ namespace TELVETO.ViewModel
 {
     public class ServicesListViewModel: BaseViewModel
     {
-        ObservableCollection<Service> service = new ObservableCollection<Service>();
+        ObservableCollection<Service> servicesAvailable = new ObservableCollection<Service>();
         private ICommand selectService;
         private ICommand navigateBack;
         private ICommand navigateToServiceDeliveryDate;
@@ -44,8 +44,8 @@ namespace TELVETO.ViewModel
 
         public ObservableCollection<Service> ServicesAvailable
         {
-            get { return service; }
-            set { this.SetProperty(ref service, value); }
+            get { return servicesAvailable; }
+            set { this.SetProperty(ref servicesAvailable, value); }
         }
 
         public ICommand SelectService
@@ -181,23 +181,22 @@ namespace TELVETO.ViewModel
 
                         var startTime = new TimeSpan(Convert.ToInt32(s.Configuration.OperationHours.Opening.ToString().Substring(0, 2)), Convert.ToInt32(s.Configuration.OperationHours.Opening.ToString().Substring(2, 2)), 0);
                         var endTime = new TimeSpan(Convert.ToInt32(s.Configuration.OperationHours.Closing.ToString().Substring(0, 2)), Convert.ToInt32(s.Configuration.OperationHours.Closing.ToString().Substring(2, 2)), 0);
-                        var prepTime = s.Configuration.OperationHours.PreparationTime;
 
                         s.StartOn = startTime;
                         s.EndOn = endTime;
-                        s.PreparationTime = prepTime;
+                        s.PreparationTime = s.Configuration.OperationHours.PreparationTime;
                         try
                         {
                             //update next page
                             switch (s.ServiceTypeId)
                             {
-                                case 1:
+                                case (int)OrderingStoreServices.ServiceType.PickUp:
                                     await Application.Current.MainPage.Navigation.PushAsync(new ProductCatalog());
                                     break;
-                                case 2:
+                                case (int)OrderingStoreServices.ServiceType.WaiterService:
                                     await Application.Current.MainPage.Navigation.PushAsync(new ServiceDeliveryTime());
                                     break;
-                                case 3:
+                                case (int)OrderingStoreServices.ServiceType.NormalService:
                                     DataHelperServices.Instance.Basket.ServiceCharge = s.Configuration.ServiceCharge;
                                     DisplayZipCodePane = true;
                                     ValidShipmentAddress = false;
@@ -213,7 +212,7 @@ namespace TELVETO.ViewModel
                                     };
                                     DisplayShipmentAddress = false;
                                     break;
-                                case 5:
+                                case (int)OrderingStoreServices.ServiceType.DT:
                                     await Application.Current.MainPage.Navigation.PushAsync(new ProductCatalog());
                                     break;
                             }
