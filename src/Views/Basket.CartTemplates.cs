@@ -8,8 +8,8 @@ namespace TELVETO
     public partial class BasketPage : ContentPage
     {
         /// <summary>
-        /// Joins the cart's templates to the XAML's CartItemTemplateSelector as the XAML build does
-        /// (then gives it to the cart list): a normal row from NormalProductTemplateLoader (its add-on rows from SubProductTemplateLoader), a discounted row from LoadBasketItemTemplate.
+        /// Fills the XAML's CartItemTemplateSelector and gives it to the cart list: a normal row from
+        /// NormalProductTemplateLoader (its add-on rows from SubProductTemplateLoader), a discounted row from LoadBasketItemTemplate.
         /// </summary>
         private void LoadCartTemplates()
         {

@@ -61,7 +61,7 @@ namespace TELVETO
 			{
 				Spacing = -6d,
 				Padding = new Thickness (8d, 0d, 0d, 0d),
-				BackgroundColor = new Color (1d, 1d, 1d, 1d)
+				BackgroundColor = Color.White
 			};
 			optionsLayout.SetBinding (BindableLayout.ItemsSourceProperty, new Binding ("."));
 			BindableLayout.SetItemTemplate (optionsLayout, new DataTemplate (LoadOptionTemplate));
@@ -134,7 +134,7 @@ namespace TELVETO
 
 		private static string TranslateText (string key)
 		{
-			return (string)((IMarkupExtension)new Localization.TranslateExtension { Text = key }).ProvideValue (null);
+			return (string)new Localization.TranslateExtension { Text = key }.ProvideValue (null);
 		}
 	}
 }

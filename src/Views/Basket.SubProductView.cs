@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TELVETO
 {
-	[XamlFilePath ("Views/Basket.xaml")]
 	public partial class BasketPage : ContentPage
 	{
 		private DataTemplate SubProductTemplate => new DataTemplate (CreateSubProductView);

@@ -60,7 +60,7 @@ namespace TELVETO
                 itemsLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("."));
                 itemsLayout.Spacing = -6;
                 itemsLayout.Padding = new Thickness(8, 0, 0, 0);
-                itemsLayout.BackgroundColor = new Color(1, 1, 1, 1);
+                itemsLayout.BackgroundColor = Color.White;
 
                 var itemsTemplate = new DataTemplate();
                 var itemLoader = new SubProductTemplateLoader();
@@ -121,7 +121,7 @@ namespace TELVETO
 
                 var reduceImage = new Image();
                 reduceImage.HorizontalOptions = LayoutOptions.Start;
-                reduceImage.Source = (ImageSource)new ImageSourceConverter().ConvertFromInvariantString("reduceitem.png");
+                reduceImage.Source = "reduceitem.png";
                 reduceImage.Style = FindStyle("ImageIconStyle");
                 reduceImage.VerticalOptions = LayoutOptions.CenterAndExpand;
                 var reduceTap = new TapGestureRecognizer();
@@ -139,7 +139,7 @@ namespace TELVETO
 
                 var addImage = new Image();
                 addImage.HorizontalOptions = LayoutOptions.End;
-                addImage.Source = (ImageSource)new ImageSourceConverter().ConvertFromInvariantString("additem.png");
+                addImage.Source = "additem.png";
                 addImage.Style = FindStyle("ImageIconStyle");
                 addImage.VerticalOptions = LayoutOptions.CenterAndExpand;
                 var addTap = new TapGestureRecognizer();
@@ -167,9 +167,7 @@ namespace TELVETO
 
             private static string Translate(string key)
             {
-                var translate = new TranslateExtension();
-                translate.Text = key;
-                return (string)((IMarkupExtension)translate).ProvideValue(null);
+                return (string)new TranslateExtension { Text = key }.ProvideValue(null);
             }
         }
 

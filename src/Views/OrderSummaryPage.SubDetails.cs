@@ -19,12 +19,12 @@ namespace TELVETO
 
         private void RemoveRedundentViews(ImageSource imgSource)
         {
-                      DataTemplate gridTemplate = (DataTemplate)subDetailList.ItemTemplate;
-            if (((Layout<View>)((ViewCell)gridTemplate.CreateContent()).View).Children.Count == (int)StackOrientation.Horizontal)
+            DataTemplate gridTemplate = subDetailList.ItemTemplate;
+            if (((Layout<View>)((ViewCell)gridTemplate.CreateContent()).View).Children.Count == 1)
             {
                 for (int i = 0; i < ((Layout<View>)((ViewCell)gridTemplate.CreateContent()).View).Children.Count; i++)
                 {
-                    View view = (View)((Layout<View>)((ViewCell)gridTemplate.CreateContent()).View).Children[i];
+                    View view = ((Layout<View>)((ViewCell)gridTemplate.CreateContent()).View).Children[i];
                     if (view.GetType() == typeof(Image) && imgSource != null)
                     {
                         Image img = (Image)view;

@@ -225,11 +225,10 @@ namespace TELVETO
                 };
                 cellLayout.Children.Add(separator);
 
-                var cell = new ViewCell
+                return new ViewCell
                 {
                     View = cellLayout
                 };
-                return cell;
             }
 
             private object FindStaticResource(string key)

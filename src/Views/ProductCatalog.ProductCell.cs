@@ -17,7 +17,6 @@ namespace TELVETO
         public ProductCatalog(ProductCatalogViewModel viewModel)
         {
             this.viewModel = viewModel;
-            this.cViewModel = cViewModel;
 
             InitializeComponent();
             LoadTemplates();

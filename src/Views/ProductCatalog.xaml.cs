@@ -24,7 +24,7 @@ namespace TELVETO
             LoadTemplates();
         }
 
-        //The compiled XAML's templates: product rows by ProductTemplateSelector, subcategory headers, category bar
+        //The list templates: product rows by ProductTemplateSelector, subcategory headers, category bar
         private void LoadTemplates()
         {
             var parentValues = new object[] { Resources, this };

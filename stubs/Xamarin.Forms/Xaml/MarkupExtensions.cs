@@ -118,13 +118,6 @@ namespace Xamarin.Forms.Xaml
         public XamlCompilationOptions XamlCompilationOptions { get; set; }
     }
 
-    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
-    public sealed class XamlFilePathAttribute : Attribute
-    {
-        public XamlFilePathAttribute(string filePath = "") { FilePath = filePath; }
-        public string FilePath { get; }
-    }
-
     [AttributeUsage(AttributeTargets.Assembly, Inherited = false, AllowMultiple = true)]
     public sealed class XamlResourceIdAttribute : Attribute
     {
