@@ -18,7 +18,7 @@ using Xunit;
 
 namespace TELVETO.Tests
 {
-    /// <summary>Jobs 9 and 10: basket, checkout, the payment pane, the order summary.</summary>
+    /// <summary>Basket, checkout, the payment pane, the order summary.</summary>
     public class BasketTests : AppTest
     {
         static readonly DateTime Noon = DateTime.Today.AddHours(12);
@@ -121,7 +121,7 @@ namespace TELVETO.Tests
 
         #endregion
 
-        #region jobs
+        #region end to end
 
         [Fact]
         public void CheckoutAtATableStoresTheOrderAndThePaidOneShowsItsSummary()

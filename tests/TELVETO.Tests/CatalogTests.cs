@@ -12,7 +12,7 @@ using Xunit;
 
 namespace TELVETO.Tests
 {
-    /// <summary>Jobs 6, 7 and 8: the catalogue, add-ons, deals and the in-app notice.</summary>
+    /// <summary>The catalogue, add-ons, deals and the in-app notice.</summary>
     public class CatalogTests : AppTest
     {
         static readonly DateTime Monday = new DateTime(2026, 12, 7, 12, 0, 0);
@@ -59,7 +59,7 @@ namespace TELVETO.Tests
 
         #endregion
 
-        #region jobs
+        #region end to end
 
         [Fact]
         public void CatalogueBrowsesAddsRemovesAndOpensTheCart()

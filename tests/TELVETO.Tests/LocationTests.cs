@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TELVETO.Tests
 {
-    /// <summary>Jobs 1 and 2: the app starts and the user chooses a location.</summary>
+    /// <summary>The app starts and the user chooses a location.</summary>
     public class LocationTests : AppTest
     {
         [Fact]

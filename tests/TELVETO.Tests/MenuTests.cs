@@ -11,7 +11,7 @@ using Xunit;
 
 namespace TELVETO.Tests
 {
-    /// <summary>Jobs 11 to 17: main menu, sub-menus, contact, opening hours, order history, payment settings, personal details, terms pages.</summary>
+    /// <summary>Main menu, sub-menus, contact, opening hours, order history, payment settings, personal details, terms pages.</summary>
     public class MenuTests : AppTest
     {
         static readonly HttpClient Http = new HttpClient();
@@ -65,7 +65,7 @@ namespace TELVETO.Tests
             DataHelperServices.Instance.API_Key = "telveto-api-key";
         }
 
-        #region jobs
+        #region end to end
 
         [Fact]
         public void MainMenuOffersItsEntriesAndTheVersion()

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace TELVETO.Tests
 {
-    /// <summary>Jobs 3, 4, 5 and 18: service, pickup time, delivery zip code, address and date, EasyShop.</summary>
+    /// <summary>Service, pickup time, delivery zip code, address and date, EasyShop.</summary>
     public class ServiceTests : AppTest
     {
         static readonly DateTime Noon = DateTime.Today.AddHours(12);
